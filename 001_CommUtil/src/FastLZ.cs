@@ -1,0 +1,232 @@
+using System;
+
+namespace CommUtil
+{
+  public class FastLZ
+  {
+    private const int HASH_LOG = 13;
+    private const int MAX_COPY = 32;
+    private const int MAX_LEN = 264;    // 256 + 8 
+    private const int MAX_DISTANCE = 8192;
+    private const int HASH_SIZE = (1 << HASH_LOG);
+    private const int HASH_MASK = (HASH_SIZE - 1);
+
+    
+    private static int ReadU16(byte[] input, int ix)
+    {
+      return ((input[ix+1] << 8) + input[ix]); 
+    }
+
+    private static int HASH_FUNCTION(byte[] input, int ix)
+    {
+      int hval = 0;
+      hval = ReadU16(input, ix);
+      hval ^= ReadU16(input,  ix+1) ^ (hval>>3);
+      hval &= HASH_MASK;
+
+      return hval;
+    }
+
+    public static byte[] Compress(byte [] input)
+    {
+      int length = input.Length;
+      int ip_bound = length - 2;
+      int ip_limit = length - 12;
+      byte[] output = new byte[HASH_SIZE];
+      int[] htab = new int[HASH_SIZE];
+
+      int p, ip, iref;
+      int hslot;
+      int o, off_r, len;
+      int i, j;
+
+      if (length < 4)
+      {
+        System.Array.Copy(input, output, input.Length);
+        return output;
+      }
+
+
+      for (i = 0; i < HASH_SIZE; i++)
+      {
+        htab[i] = 0;
+      }
+
+      j = 2;
+      output[0] = 31;
+      output[1] = input[0];
+
+      output[2] = input[1];
+
+      p = 2;
+
+      o = 3;
+
+      while (p < ip_limit)
+      {
+        len = 3;
+
+        iref = p;
+        hslot = HASH_FUNCTION(input, p);
+        off_r = htab[hslot];
+        ip = iref - off_r;
+        htab[hslot] = iref;
+
+
+        if (ip != 0 && ip < MAX_DISTANCE)
+        {
+          if (input[off_r++] == input[p++])
+          {
+            if (input[off_r++] == input[p++])
+            {
+              if (input[off_r++] == input[p++])
+              {
+                p = iref + len;
+                ip--;
+
+                if (ip == 0)
+                {
+                  byte mask = input[p - 1];
+
+                  for (; p < ip_bound; p++)
+                  {
+                    if (input[off_r++] != mask)
+                    {
+                      break;
+                    }
+                  }
+                }
+                else
+                {
+                  if (input[off_r++] == input[p++])
+                  {
+                    if (input[off_r++] == input[p++])
+                    {
+                      if (input[off_r++] == input[p++])
+                      {
+                        if (input[off_r++] == input[p++])
+                        {
+                          if (input[off_r++] == input[p++])
+                          {
+                            if (input[off_r++] == input[p++])
+                            {
+                              if (input[off_r++] == input[p++])
+                              {
+                                if (input[off_r++] == input[p++])
+                                {
+                                  while (p < ip_bound)
+                                  {
+                                    if (input[off_r++] != input[p++])
+                                    {
+                                      break;
+                                    }
+                                  }
+                                }
+                              }
+                            }
+                          }
+                        }
+                      }
+                    }
+                  }
+                }
+
+                //
+                // output copy here
+                //
+                if (j > 0)
+                {
+                  output[o - j - 1] = (byte)(j - 1);
+                }
+                else
+                {
+                  o--;  // 如果沒有普通copy那為么要 o-1 呢? 就是因為有 cp+reference copy這要做
+                }
+                // reset copy_count
+                j = 0;
+
+                p -= 3;
+
+                len = p - iref;
+                while (len > MAX_LEN - 2)
+                {
+                  output[o++] = (byte)((7 << 5) + (ip >> 8));
+                  output[o++] = (byte)(MAX_LEN - 2 - 7 - 2);
+                  output[o++] = (byte)(ip & 255);
+
+                  len -= (MAX_LEN - 2);
+                } //while (len > MAX_LEN-2)
+
+
+                if (len < 7)
+                {
+                  output[o++] = (byte)((len << 5) + (ip >> 8));
+                  output[o++] = (byte)(ip & 255);
+                }
+                else
+                {
+                  output[o++] = (byte)((7 << 5) + (ip >> 8));
+                  output[o++] = (byte)(len - 7);
+                  output[o++] = (byte)(ip & 255);
+                }
+                // end output copy
+
+                hslot = HASH_FUNCTION(input, p);
+                htab[hslot] = p;
+                p++;
+
+                hslot = HASH_FUNCTION(input, p);
+                htab[hslot] = p;
+                p++;
+
+                output[o++] = 31;   // start another block
+                continue;
+              }//if (input[off_r++] == input[p++])
+            }//if (input[off_r++] == input[p++])
+          }//if (input[off_r++] == input[p++])
+        }//if (ip != 0 && ip < MAX_DISTANCE)
+
+        // on miss, output the literal byte and move to the next position
+        output[o++] = input[iref];
+        p = iref + 1;
+        j++;
+
+        if (j == MAX_COPY)
+        {
+          j = 0;
+          output[o++] = 31;   // start another block
+        }
+      }
+
+      ip_bound++;
+
+      while (p <= ip_bound)
+      {
+        output[o++] = input[p++];
+        j++;
+
+        if (j == MAX_COPY)
+        {
+          j = 0;
+          output[o++] = 31;
+        }
+      }
+
+      if (j > 0)
+      {
+        output[o - j - 1] = (byte)(j - 1);
+      }
+      else
+      {
+        o--;
+      }
+
+      
+      byte [] result = new byte[o];
+      System.Array.Copy(output, 0, result, 0, o);
+
+      return result;
+    }//public byte[] Compress()
+
+  }
+}
