@@ -103,10 +103,10 @@ namespace CommUtil
                 String[] tmp = ss.Replace(inPath, null).Split(Properties.UtilSettings.Default.Dot);
                 if (tmp.Length > 1)
                 {
-                  tmp[1] = tmp[1].ToLower();
+                  String ext = tmp[tmp.Length - 1].ToLower();
                   foreach (String s in inFileType)
                   {
-                    if (s.CompareTo(tmp[1]) == 0)
+                    if (s.CompareTo(ext) == 0)
                     {
                       ioFileList.Add(ss);
                       break;

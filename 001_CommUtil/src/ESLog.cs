@@ -62,7 +62,7 @@ namespace CommUtil
       {
         if (logger.IsWarnEnabled)
         {
-          logger.Warn(e.Message);
+          logger.Warn(e, msg);
         }
       }
     }

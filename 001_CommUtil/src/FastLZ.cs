@@ -32,7 +32,7 @@ namespace CommUtil
       int length = input.Length;
       int ip_bound = length - 2;
       int ip_limit = length - 12;
-      byte[] output = new byte[HASH_SIZE];
+      byte[] output = new byte[Math.Max(66, length + length / 20 + 1)];
       int[] htab = new int[HASH_SIZE];
 
       int p, ip, iref;
@@ -42,8 +42,12 @@ namespace CommUtil
 
       if (length < 4)
       {
-        System.Array.Copy(input, output, input.Length);
-        return output;
+        // one literal run: its header, then the bytes
+        output[0] = (byte)(length - 1);
+        System.Array.Copy(input, 0, output, 1, length);
+        byte[] literal = new byte[length == 0 ? 0 : length + 1];
+        System.Array.Copy(output, literal, literal.Length);
+        return literal;
       }
 
 

@@ -134,8 +134,8 @@ namespace CommUtil
 
           if ( retVal )
           {
-            int num = int.Parse( tmpStrs[i] );
-            if ( num < 0 || num > 255 )
+            int num;
+            if ( !int.TryParse( tmpStrs[i], out num ) || num < 0 || num > 255 )
             {
               retVal = false;
               break;
@@ -247,6 +247,11 @@ namespace CommUtil
       // symbols and a decimal point. "12.0" therefore parses to 12, while "12.5" fails and yields
       // the default.
       return ParseInt32( numStr, System.Globalization.NumberStyles.Any, defaultValue );
+    }
+
+    public static Int32 ParseInt32( String numStr )
+    {
+      return ParseInt32( numStr, 0 );
     }
 
     /// <summary>

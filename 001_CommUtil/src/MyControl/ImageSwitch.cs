@@ -127,12 +127,11 @@ namespace CommUtil.MyControl
                 }
                 return;
             }
-            this.mStopBlankStatus = status;
-
-            // Blink ticks pass true here so only the picture toggles and Status keeps its real
-            // value.
+            // Blink ticks pass true here so only the picture toggles, and Status and the state
+            // StopBlank returns to keep their real value.
             if (false == isOnlyImage)
             {
+                this.mStopBlankStatus = status;
                 mStatus = status;
             }
 

@@ -1,0 +1,4 @@
+namespace CommUtil.MyControl
+{
+    public delegate void StatusChangeHandler(object sender, bool status);
+}

@@ -1,0 +1,9 @@
+namespace CommUtil
+{
+    public enum TextAlignment
+    {
+        Left,
+        Right,
+        Center
+    }
+}
