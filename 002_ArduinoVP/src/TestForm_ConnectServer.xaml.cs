@@ -1,4 +1,3 @@
-using ArduinoVP.Common;
 using ArduinoVP.Events;
 using ArduinoVP.Zenvevo;
 using CommUtil;

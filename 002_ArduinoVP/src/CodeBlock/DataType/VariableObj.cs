@@ -214,6 +214,11 @@ namespace ArduinoVP.CodeBlock.DataType
             return codeInitial;
         }
 
+        public string GetCodeVariable_IntType()
+        {
+            return GetCodeVariable_IntType(0);
+        }
+
         public string GetCodeVariable_IntType(int defVal)
         {
             return GetCodeVariable_IntType(defVal, false);
@@ -242,6 +247,11 @@ namespace ArduinoVP.CodeBlock.DataType
             }
 
             return codeParamVar;
+        }
+
+        public int GetIntValue()
+        {
+            return GetIntValue(0);
         }
 
         public int GetIntValue(int defVal)

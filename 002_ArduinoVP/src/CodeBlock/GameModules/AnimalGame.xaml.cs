@@ -6,7 +6,6 @@
  * every slot to StartGameModule under the row's name and only then calls Run_Build.
  */
 using ArduinoVP.CodeBlock.LogicBox;
-using ArduinoVP.CodeBlock.Utils;
 using CommUtil;
 using System.Collections.Generic;
 using System.Diagnostics;

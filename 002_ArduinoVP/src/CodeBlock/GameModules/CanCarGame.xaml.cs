@@ -7,7 +7,6 @@
  * reverse slot order and builds; reset clears the canvas and all slots.
  */
 using ArduinoVP.CodeBlock.LogicBox;
-using ArduinoVP.CodeBlock.Utils;
 using CommUtil;
 using System;
 using System.Collections.Generic;

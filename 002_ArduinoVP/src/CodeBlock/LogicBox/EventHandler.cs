@@ -66,7 +66,8 @@ namespace ArduinoVP.CodeBlock.LogicBox
         M_COLOR_LED,
         M_TONE,
         L_EQUATION,
-        M_USER_CODE
+        M_USER_CODE,
+        COMMENT
     };
 
     /// <summary>
@@ -116,7 +117,8 @@ namespace ArduinoVP.CodeBlock.LogicBox
     {
         TEN_MS,
         SECOND,
-        MINUTE
+        MINUTE,
+        NONE
     };
     /// <summary>
     /// UNKNOW is 0 and is the default direction.

@@ -9,12 +9,9 @@ using System.Windows.Documents;
 using ArduinoVP.CodeBlock.Model;
 using ArduinoVP.Utils;
 using ArduinoVP.Lang;
-using ArduinoUploader;
-using ArduinoUploader.Hardware;
 using CommUtil;
 using ArduinoVP.CodeBlock.Extension;
 using ArduinoVP.CodeBlock.View;
-using static ArduinoVP.CodeBlock.DataType.VariableTableModel;
 using ArduinoVP.Events;
 using Newtonsoft.Json;
 using ArduinoVP.CodeBlock.DataType;
@@ -225,7 +222,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
         {
             // Comment blocks keep whatever connectors the view model already has; no connectors
             // are rebuilt from data for them.
-            if (mViewModel == null || mLogicBox == null || mLogicBox.LogicType == LogicBoxTypeEnum.COMMENT)
+            if (mViewModel == null || mLogicBox == null || mLogicBox.LogicType == LogicBoxType.COMMENT)
                 return;
 
             // Both lists are cleared before they are refilled from the data object, so repeated

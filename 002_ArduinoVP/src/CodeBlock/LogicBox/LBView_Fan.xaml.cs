@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.IO;
 using ArduinoVP.CodeBlock.DataType;
-using ArduinoVP.CodeBlock.InOut;
-using LogicCenter;
 namespace ArduinoVP.CodeBlock.LogicBox
 {
     /// <summary>

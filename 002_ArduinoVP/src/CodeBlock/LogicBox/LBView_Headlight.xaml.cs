@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using NLog;
-using Singular;
 
 namespace ArduinoVP.CodeBlock.LogicBox
 {

@@ -1,4 +1,3 @@
-using ArduinoVP.BrivetorProj;
 using ArduinoVP.Lang;
 using CommUtil;
 using System;

@@ -1,6 +1,5 @@
 using ArduinoVP.CodeBlock.DataType;
 using ArduinoVP.CodeBlock.Model;
-using ArduinoVP.CodeBlock.ViewModel;
 using ArduinoVP.Lang;
 using CommUtil;
 using System;

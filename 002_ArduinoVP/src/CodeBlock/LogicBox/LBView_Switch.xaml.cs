@@ -1,7 +1,5 @@
 using ArduinoVP.CodeBlock.DataType;
 using ArduinoVP.CodeBlock.Model;
-using ArduinoVP.CodeBlock.ViewModel;
-using ArduinoVP.Comm;
 using ArduinoVP.Events;
 using ArduinoVP.Lang;
 using ArduinoVP.Utils;

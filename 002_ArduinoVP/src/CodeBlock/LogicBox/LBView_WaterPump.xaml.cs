@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using CommUtil;
-using ArduinoVP.Comm;
 using ArduinoVP.CodeBlock.DataType;
 
 namespace ArduinoVP.CodeBlock.LogicBox {

@@ -3,7 +3,6 @@ using System.Windows;
 using ArduinoVP.CodeBlock.LogicBox;
 using Newtonsoft.Json;
 using NLog;
-using ArduinoVP.CodeBlock.ProgramTree;
 
 namespace ArduinoVP.CodeBlock.Model
 {

@@ -5,7 +5,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using ArduinoVP.Events;
-using ArduinoVP.Models;
 
 namespace ArduinoVP.CodeBlock.View
 {

@@ -1,8 +1,4 @@
 using ArduinoVP.Lang;
-using ArduinoVP.CodeBlock.Res;
-using ArduinoVP.Util;
-using Blockly.Dom;
-using Blockly.UserCodeLib.CS;
 using CommUtil;
 using System;
 using System.Windows;

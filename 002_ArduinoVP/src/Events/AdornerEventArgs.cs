@@ -1,0 +1,8 @@
+using System;
+
+namespace ArduinoVP
+{
+    public class AdornerEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using ArduinoVP.Events;
+using ArduinoVP.Properties;
+using Newtonsoft.Json;
+
+namespace ArduinoVP.Zenvevo
+{
+    /// <summary>
+    /// The client of the login and build server at Settings.ServerHost:ServerPort. Each command
+    /// is an HTTP POST of a JSON BrivetorCommnadDataObj, answered by a JSON ResponseDataObj that
+    /// is handed to ZenveVoReadEvent as bytes, from a worker thread; when no answer comes the
+    /// event gets null data.
+    /// </summary>
+    public class BrivetorComm
+    {
+        public int UID { get; set; }
+        public string SerialCode { get; set; }
+        public string SessionID { get; set; }
+        public string MacAddr { get; private set; }
+        public string LocalAddr { get; private set; }
+
+        public event ZenveVoReadEventHandler ZenveVoReadEvent;
+
+        private HttpWebRequest mRequest;
+
+        public BrivetorComm()
+        {
+            NetworkInterface nic = NetworkInterface.GetAllNetworkInterfaces()
+                .FirstOrDefault(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback);
+            MacAddr = nic == null ? "" : nic.GetPhysicalAddress().ToString();
+            UnicastIPAddressInformation ip = nic == null ? null
+                : nic.GetIPProperties().UnicastAddresses.FirstOrDefault(a => a.Address.AddressFamily == AddressFamily.InterNetwork);
+            LocalAddr = ip == null ? IPAddress.Loopback.ToString() : ip.Address.ToString();
+        }
+
+        public void SendCmdLogin()
+        {
+            SendCommand(new BrivetorCommnadDataObj { Cmd = BrivetorCommnadDataObj.JOB_LOGIN, SerialCode = SerialCode, MacAddr = MacAddr, LocalAddr = LocalAddr });
+        }
+
+        public void SendCmdHeartBeat()
+        {
+            SendCommand(new BrivetorCommnadDataObj { Cmd = BrivetorCommnadDataObj.JOB_BEAT, SessionID = SessionID });
+        }
+
+        /// <summary>
+        /// Sends the generated source file; it is read at once, so the caller may delete it.
+        /// </summary>
+        public void SendCmdBuild(string file)
+        {
+            SendCommand(new BrivetorCommnadDataObj { Cmd = BrivetorCommnadDataObj.JOB_BUILD, SessionID = SessionID, Source = File.ReadAllText(file) });
+        }
+
+        /// <summary>
+        /// Ends the session; waits for the server briefly, as the program is closing.
+        /// </summary>
+        public void Do_Logout()
+        {
+            NotifyStop();
+            Post(new BrivetorCommnadDataObj { Cmd = BrivetorCommnadDataObj.JOB_LOGOUT, SessionID = SessionID }, 3000);
+            SessionID = null;
+        }
+
+        /// <summary>
+        /// Abandons the command in progress, if any; its answer is not reported.
+        /// </summary>
+        public void NotifyStop()
+        {
+            HttpWebRequest request = Interlocked.Exchange(ref mRequest, null);
+            if (request != null)
+            {
+                request.Abort();
+            }
+        }
+
+        public ResponseDataObj DecodeResponseObj(byte[] data)
+        {
+            if (data == null || data.Length == 0)
+            {
+                return null;
+            }
+            try
+            {
+                return JsonConvert.DeserializeObject<ResponseDataObj>(Encoding.UTF8.GetString(data));
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+        }
+
+        private void SendCommand(BrivetorCommnadDataObj cmd)
+        {
+            NotifyStop();
+            new Thread(() =>
+            {
+                byte[] answer = Post(cmd, CommonDataObj.DEFAULT_BRIVETOR_BUILD_TIMEOUT * 1000);
+                if (answer != null || mRequest != null)
+                {
+                    mRequest = null;
+                    if (ZenveVoReadEvent != null)
+                    {
+                        ZenveVoReadEvent(this, new BytesEventArgs(answer));
+                    }
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        private byte[] Post(BrivetorCommnadDataObj cmd, int timeout)
+        {
+            try
+            {
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("http://{0}:{1}/", Settings.Default.ServerHost, Settings.Default.ServerPort));
+                request.Method = "POST";
+                request.ContentType = "application/json";
+                request.Timeout = timeout;
+                request.Proxy = null;
+                mRequest = request;
+                byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(cmd));
+                using (Stream stream = request.GetRequestStream())
+                {
+                    stream.Write(body, 0, body.Length);
+                }
+                using (WebResponse response = request.GetResponse())
+                using (MemoryStream ms = new MemoryStream())
+                {
+                    response.GetResponseStream().CopyTo(ms);
+                    return ms.ToArray();
+                }
+            }
+            catch (WebException)
+            {
+                return null;
+            }
+        }
+    }
+}
