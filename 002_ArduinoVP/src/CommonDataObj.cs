@@ -39,8 +39,8 @@ namespace ArduinoVP
         public static readonly string LOG_DIR = WORK_DIR + "\\log";
         public static readonly string FIRMWARE_DIR = WORK_DIR + "\\firmware";
 
-        public static int DEFAULT_BRIVETOR_COMMAND_TIMEOUT = 30;
-        public static int DEFAULT_BRIVETOR_BUILD_TIMEOUT = 120;
+        public const int DEFAULT_BRIVETOR_COMMAND_TIMEOUT = 30;
+        public const int DEFAULT_BRIVETOR_BUILD_TIMEOUT = 120;
 
         /// <summary>
         /// The build, game and log folders must stand beside the program; the build and log ones
