@@ -98,8 +98,9 @@ namespace ArduinoVP
             if (lbMgr.IsEmpty())
             {
                 LBView_Start start = new LBView_Start();
-                start.SetModuleFlag(lbMgr.IsModule);
                 LinkNewLogicBox(start, LogicBoxType.L_PROGRAM_START, new Point(40, 40));
+                start.SetModuleFlag(lbMgr.IsModule);
+                start.SaveData();
                 lbMgr.SetProgramStart(start.LinkLogicBox);
             }
             else
