@@ -220,9 +220,10 @@ namespace ArduinoVP.CodeBlock.View
             {
                 node.IsSelected = node == selected;
             }
-            if (SelectionChanged != null)
+            // the selection event always names the box that was selected
+            if (SelectionChanged != null && selected != null && selected.LogicBoxView != null)
             {
-                SelectionChanged(this, new LBViewEventArgs(selected == null ? null : selected.LogicBoxView));
+                SelectionChanged(this, new LBViewEventArgs(selected.LogicBoxView));
             }
         }
 
