@@ -371,42 +371,39 @@ namespace ArduinoVP
             }
         }
 
-        private static string GetFileSignature(string file)
-        {
-            using (SHA256 sha = SHA256.Create())
-            {
-                return Convert.ToBase64String(sha.ComputeHash(File.ReadAllBytes(file)));
-            }
-        }
-
         /// <summary>
-        /// Remembers what a saved or opened file holds, so IsProjectModified can compare.
+        /// The hash of the project as SaveSerialize writes it now.
         /// </summary>
-        public void AddProjectSignature(string file)
+        private string GetProjectSignature()
         {
-            mProjectSignature[file] = GetFileSignature(file);
-        }
-
-        /// <summary>
-        /// Saves the project to a scratch file and compares it with the signature of the file.
-        /// </summary>
-        public bool IsProjectModified(string file)
-        {
-            string signature;
-            if (!mProjectSignature.TryGetValue(file, out signature))
-            {
-                return true;
-            }
             string temp = Path.GetTempFileName();
             try
             {
                 SaveSerialize(temp);
-                return !signature.Equals(GetFileSignature(temp));
+                using (SHA256 sha = SHA256.Create())
+                {
+                    return Convert.ToBase64String(sha.ComputeHash(File.ReadAllBytes(temp)));
+                }
             }
             finally
             {
                 File.Delete(temp);
             }
+        }
+
+        /// <summary>
+        /// Remembers the project as it stands when it is saved to or opened from a file, so
+        /// IsProjectModified can compare.
+        /// </summary>
+        public void AddProjectSignature(string file)
+        {
+            mProjectSignature[file] = GetProjectSignature();
+        }
+
+        public bool IsProjectModified(string file)
+        {
+            string signature;
+            return !mProjectSignature.TryGetValue(file, out signature) || !signature.Equals(GetProjectSignature());
         }
 
         public int GetProjectCount()

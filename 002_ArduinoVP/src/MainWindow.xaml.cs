@@ -653,6 +653,7 @@ namespace ArduinoVP
                 else
                 {
                     gDataObj.SaveSerialize(mProjectName);
+                    gDataObj.AddProjectSignature(mProjectName);
                     ret = true;
                 }
             }
