@@ -694,6 +694,15 @@ namespace ArduinoVP
             return linkers;
         }
 
+        /// <summary>
+        /// The timer list of a box: 0 for 10 ms ticks (any unit but seconds and minutes), 1 for
+        /// seconds, 2 for minutes.
+        /// </summary>
+        private static int GetTimerList(LBViewBase lbView)
+        {
+            return lbView.TimerUnit == TimerDelayUnit.SECOND ? 1 : lbView.TimerUnit == TimerDelayUnit.MINUTE ? 2 : 0;
+        }
+
         private static string GetModuleRef(LogicBoxLinker linker)
         {
             return linker == null || linker.LogicBox == null || linker.LogicBox.LogicBoxView == null
@@ -725,7 +734,7 @@ namespace ArduinoVP
                     }
                     if (lbView.IsUsingTimer)
                     {
-                        lbView.TimerIx = timerCount[(int)lbView.TimerUnit]++;
+                        lbView.TimerIx = timerCount[GetTimerList(lbView)]++;
                     }
                 }
                 taskBoxes.Add(boxes);
@@ -753,7 +762,7 @@ namespace ArduinoVP
                 init.AppendLine(string.Format("  /* {0} */", GetBrivetorTaskName(taskLinkers[t].TaskID)));
                 for (int u = 0; u < units.Length; u++)
                 {
-                    int count = taskBoxes[t].FindAll(b => b.LogicBoxView.IsUsingTimer && (int)b.LogicBoxView.TimerUnit == u).Count;
+                    int count = taskBoxes[t].FindAll(b => b.LogicBoxView.IsUsingTimer && GetTimerList(b.LogicBoxView) == u).Count;
                     src.AppendLine(string.Format("struct ZENVEVO_TIMER gFCTimer{0}_{1}[{2}];", t + 1, units[u], Math.Max(1, count)));
                     init.AppendLine(string.Format("  gFCTask[{0}].pTimerList_{1} = gFCTimer{2}_{1};", t, units[u], t + 1));
                 }
