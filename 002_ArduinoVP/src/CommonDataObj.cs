@@ -638,9 +638,10 @@ namespace ArduinoVP
             else if (!StringUtil.IsStrNull(box.Text))
             {
                 int num;
-                if (type != DataTypeEnum.Integer || (int.TryParse(box.Text.Trim(), out num) && VariableObj.IsIntegerValidate(num)))
+                bool isNumber = int.TryParse(box.Text.Trim(), out num) && VariableObj.IsIntegerValidate(num);
+                if (isNumber || type != DataTypeEnum.Integer)
                 {
-                    result = new VariableObj(box.Text.Trim(), type == DataTypeEnum.Integer ? DataTypeEnum.Integer : DataTypeEnum.String, false);
+                    result = new VariableObj(box.Text.Trim(), isNumber && type != DataTypeEnum.String ? DataTypeEnum.Integer : DataTypeEnum.String, false);
                     result.Value = result.Name;
                     result.IsConst = true;
                 }
