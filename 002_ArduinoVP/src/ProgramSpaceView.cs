@@ -149,7 +149,6 @@ namespace ArduinoVP
             mViewModel.CreateNode(location, lbView);
             lbMgr.AddLogicBox(data);
             lbMgr.AddLogicBoxView(lbView);
-            lbView.SaveData();
         }
 
         public void viewAddCloneEvent(LBViewBase lbView)
