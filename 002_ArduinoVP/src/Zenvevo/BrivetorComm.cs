@@ -64,7 +64,7 @@ namespace ArduinoVP.Zenvevo
         public void Do_Logout()
         {
             NotifyStop();
-            Post(new BrivetorCommnadDataObj { Cmd = BrivetorCommnadDataObj.JOB_LOGOUT, SessionID = SessionID }, 3000);
+            Post(NewRequest(3000), new BrivetorCommnadDataObj { Cmd = BrivetorCommnadDataObj.JOB_LOGOUT, SessionID = SessionID });
             SessionID = null;
         }
 
@@ -99,30 +99,36 @@ namespace ArduinoVP.Zenvevo
         private void SendCommand(BrivetorCommnadDataObj cmd)
         {
             NotifyStop();
+            HttpWebRequest request = NewRequest(CommonDataObj.DEFAULT_BRIVETOR_BUILD_TIMEOUT * 1000);
+            mRequest = request;
             new Thread(() =>
             {
-                byte[] answer = Post(cmd, CommonDataObj.DEFAULT_BRIVETOR_BUILD_TIMEOUT * 1000);
-                if (answer != null || mRequest != null)
+                byte[] answer = Post(request, cmd);
+                // a command that was stopped or replaced meanwhile reports nothing
+                if (Interlocked.CompareExchange(ref mRequest, null, request) == request && ZenveVoReadEvent != null)
                 {
-                    mRequest = null;
-                    if (ZenveVoReadEvent != null)
-                    {
-                        ZenveVoReadEvent(this, new BytesEventArgs(answer));
-                    }
+                    ZenveVoReadEvent(this, new BytesEventArgs(answer));
                 }
             }) { IsBackground = true }.Start();
         }
 
-        private byte[] Post(BrivetorCommnadDataObj cmd, int timeout)
+        private static HttpWebRequest NewRequest(int timeout)
+        {
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("http://{0}:{1}/", Settings.Default.ServerHost, Settings.Default.ServerPort));
+            request.Method = "POST";
+            request.ContentType = "application/json";
+            request.Timeout = timeout;
+            request.Proxy = null;
+            return request;
+        }
+
+        /// <summary>
+        /// The server's answer, or null when none came.
+        /// </summary>
+        private static byte[] Post(HttpWebRequest request, BrivetorCommnadDataObj cmd)
         {
             try
             {
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("http://{0}:{1}/", Settings.Default.ServerHost, Settings.Default.ServerPort));
-                request.Method = "POST";
-                request.ContentType = "application/json";
-                request.Timeout = timeout;
-                request.Proxy = null;
-                mRequest = request;
                 byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(cmd));
                 using (Stream stream = request.GetRequestStream())
                 {
