@@ -69,12 +69,13 @@ namespace ArduinoVP.Tests.ArduinoVPTests
         }
 
         [Fact]
-        public void NoServerGivesNoResponse()
+        public void NoServerOrUnreadableAnswerGivesNoResponse()
         {
             BrivetorComm comm = Connect(FreePort());
             byte[] data = Answer(comm, comm.SendCmdLogin);
             Assert.Null(data);
             Assert.Null(comm.DecodeResponseObj(data));
+            Assert.Null(comm.DecodeResponseObj(System.Text.Encoding.UTF8.GetBytes("<html>busy</html>")));
         }
     }
 }
