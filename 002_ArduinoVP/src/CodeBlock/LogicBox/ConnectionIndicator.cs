@@ -5,32 +5,37 @@ using System.Windows.Media;
 namespace ArduinoVP.CodeBlock.LogicBox
 {
     /// <summary>
-    /// Shown at the connector under the mouse while a connection is drawn: it may end there.
+    /// The ring shown at the connector under the mouse while a connection is drawn.
     /// </summary>
-    public class ConnectionOkIndicator : Border
+    public abstract class ConnectionIndicator : Border
     {
-        public ConnectionOkIndicator()
+        protected ConnectionIndicator(Brush brush)
         {
             Width = Height = 16;
             CornerRadius = new CornerRadius(8);
-            BorderBrush = Brushes.LimeGreen;
+            BorderBrush = brush;
             BorderThickness = new Thickness(3);
             IsHitTestVisible = false;
         }
     }
 
     /// <summary>
-    /// Shown at the connector under the mouse while a connection is drawn: it may not end there.
+    /// The connection may end here.
     /// </summary>
-    public class ConnectionBadIndicator : Border
+    public class ConnectionOkIndicator : ConnectionIndicator
     {
-        public ConnectionBadIndicator()
+        public ConnectionOkIndicator() : base(Brushes.LimeGreen)
         {
-            Width = Height = 16;
-            CornerRadius = new CornerRadius(8);
-            BorderBrush = Brushes.Red;
-            BorderThickness = new Thickness(3);
-            IsHitTestVisible = false;
+        }
+    }
+
+    /// <summary>
+    /// The connection may not end here.
+    /// </summary>
+    public class ConnectionBadIndicator : ConnectionIndicator
+    {
+        public ConnectionBadIndicator() : base(Brushes.Red)
+        {
         }
     }
 }
