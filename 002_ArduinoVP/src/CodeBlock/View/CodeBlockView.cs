@@ -135,7 +135,7 @@ namespace ArduinoVP.CodeBlock.View
             LBViewBase lbView = node.LogicBoxView;
             if (lbView != null && lbView.TitleControl != null)
             {
-                WpfUtilsDetach(lbView.TitleControl);
+                Utils.WpfUtils.RemoveChild(lbView.TitleControl.Parent, lbView.TitleControl);
                 DockPanel.SetDock(lbView.TitleControl, Dock.Top);
                 panel.Children.Add(lbView.TitleControl);
             }
@@ -143,7 +143,7 @@ namespace ArduinoVP.CodeBlock.View
             panel.Children.Add(outputs);
             if (lbView != null)
             {
-                WpfUtilsDetach(lbView);
+                Utils.WpfUtils.RemoveChild(lbView.Parent, lbView);
                 lbView.ParentCodeBlockView = this;
                 panel.Children.Add(lbView);
             }
@@ -164,15 +164,6 @@ namespace ArduinoVP.CodeBlock.View
             item.MouseLeftButtonDown += NodeItem_MouseLeftButtonDown;
             mNodeItems[node] = item;
             Children.Add(item);
-        }
-
-        private static void WpfUtilsDetach(FrameworkElement element)
-        {
-            DependencyObject parent = element.Parent;
-            if (parent != null)
-            {
-                Utils.WpfUtils.RemoveChild(parent, element);
-            }
         }
 
         private void FillConnectors(StackPanel panel, IEnumerable<ConnectorViewModel> connectors, bool isInput)
