@@ -109,6 +109,11 @@ namespace ArduinoVP
             mBrivetorCommMap[comm.UID] = comm;
         }
 
+        public void RemoveBrivetorComm(int id)
+        {
+            mBrivetorCommMap.Remove(id);
+        }
+
         public void BrivetorCommStop(int id)
         {
             BrivetorComm comm = GetBrivetorComm(id);
@@ -457,7 +462,12 @@ namespace ArduinoVP
         #region ### 使用者程式碼 ###
         public string GetAutoUserCodeName()
         {
-            return string.Format("UserCode_{0:000}", ++mAutoUserCodeID);
+            string name;
+            do
+            {
+                name = string.Format("UserCode_{0:000}", ++mAutoUserCodeID);
+            } while (mLBUserCodeList.Exists(lb => lb.UserCodeName == name));
+            return name;
         }
 
         public void AddLBUserCode(LBView_UserCoding lbView)
@@ -641,9 +651,18 @@ namespace ArduinoVP
                 bool isNumber = int.TryParse(box.Text.Trim(), out num) && VariableObj.IsIntegerValidate(num);
                 if (isNumber || type != DataTypeEnum.Integer)
                 {
-                    result = new VariableObj(box.Text.Trim(), isNumber && type != DataTypeEnum.String ? DataTypeEnum.Integer : DataTypeEnum.String, false);
-                    result.Value = result.Name;
-                    result.IsConst = true;
+                    DataTypeEnum constType = isNumber && type != DataTypeEnum.String ? DataTypeEnum.Integer : DataTypeEnum.String;
+                    // a constant whose text has not changed keeps its object, and so its ID
+                    if (varObj != null && varObj.IsConst && varObj.Type == constType && varObj.Value == box.Text.Trim())
+                    {
+                        result = varObj;
+                    }
+                    else
+                    {
+                        result = new VariableObj(box.Text.Trim(), constType, false);
+                        result.Value = result.Name;
+                        result.IsConst = true;
+                    }
                 }
             }
 

@@ -562,6 +562,7 @@ namespace ArduinoVP
                 {
                     mLogger.Info("Server Logout.");
                     mBrivetorComm.Do_Logout();
+                    gDataObj.RemoveBrivetorComm(mBrivetorComm.UID);
                 }
 
                 if (mConsoleForm != null)
@@ -1412,7 +1413,6 @@ namespace ArduinoVP
                         //---In OK, parser data
                         if (respData.Cmd == BrivetorCommnadDataObj.JOB_BEAT)
                         {
-                            mBrivetorComm.NotifyStop();
                             mLogger.Debug("Server heart beat OK.");
                         }
                         else if (respData.Cmd == BrivetorCommnadDataObj.JOB_BUILD)
@@ -1469,8 +1469,6 @@ namespace ArduinoVP
                                 System.Windows.MessageBox.Show((String)FindResource("MW_BuildError"));
                                 mLogger.Error("Server build failed!");
                             }
-
-                            mBrivetorComm.NotifyStop();
                         }
                     }
                     else

@@ -1,8 +1,9 @@
 /*
  * STAND-IN for the kit's login and build server, which is not part of this repository.
- * It listens on 127.0.0.1 at the port given (80 by default) and speaks the program's wire format:
- * an HTTP POST whose body is a JSON command {"Cmd": "login" | "beat" | "build" | "logout", ...},
- * answered with a JSON response {"Code", "Cmd", "SessionID", "HexFile"}.
+ * It listens on this machine (localhost and 127.0.0.1) at the port given (80 by default) and
+ * speaks the program's wire format: an HTTP POST whose body is a JSON command
+ * {"Cmd": "login" | "beat" | "build" | "logout", ...}, answered with a JSON response
+ * {"Code", "Cmd", "SessionID", "HexFile"}.
  * The real server holds the licence check: a login grants the session that the program validates.
  * This stand-in grants none: it refuses every login, and every command that needs a session gets
  * the same refusal (Code 1). It builds nothing.
@@ -25,6 +26,7 @@ namespace BuildServer
         public BuildServer(int port)
         {
             mListener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            mListener.Prefixes.Add("http://localhost:" + port + "/");
         }
 
         public void Start()
@@ -77,7 +79,7 @@ namespace BuildServer
             int port = args.Length > 0 ? int.Parse(args[0]) : 80;
             BuildServer server = new BuildServer(port);
             server.Start();
-            Console.WriteLine("Build server stand-in on 127.0.0.1:{0}; every login is refused. Enter ends it.", port);
+            Console.WriteLine("Build server stand-in on localhost:{0}; every login is refused. Enter ends it.", port);
             if (Console.ReadLine() == null)
             {
                 Thread.Sleep(Timeout.Infinite);   // no console: runs until killed

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -28,7 +29,8 @@ namespace ArduinoVP.Zenvevo
 
         public event ZenveVoReadEventHandler ZenveVoReadEvent;
 
-        private HttpWebRequest mRequest;
+        // the commands in flight: each gets its own answer, until NotifyStop abandons them all
+        private readonly List<HttpWebRequest> mRequests = new List<HttpWebRequest>();
 
         public BrivetorComm()
         {
@@ -69,12 +71,17 @@ namespace ArduinoVP.Zenvevo
         }
 
         /// <summary>
-        /// Abandons the command in progress, if any; its answer is not reported.
+        /// Abandons the commands in progress, if any; their answers are not reported.
         /// </summary>
         public void NotifyStop()
         {
-            HttpWebRequest request = Interlocked.Exchange(ref mRequest, null);
-            if (request != null)
+            HttpWebRequest[] requests;
+            lock (mRequests)
+            {
+                requests = mRequests.ToArray();
+                mRequests.Clear();
+            }
+            foreach (HttpWebRequest request in requests)
             {
                 request.Abort();
             }
@@ -98,14 +105,21 @@ namespace ArduinoVP.Zenvevo
 
         private void SendCommand(BrivetorCommnadDataObj cmd)
         {
-            NotifyStop();
             HttpWebRequest request = NewRequest(CommonDataObj.DEFAULT_BRIVETOR_BUILD_TIMEOUT * 1000);
-            mRequest = request;
+            lock (mRequests)
+            {
+                mRequests.Add(request);
+            }
             new Thread(() =>
             {
                 byte[] answer = Post(request, cmd);
-                // a command that was stopped or replaced meanwhile reports nothing
-                if (Interlocked.CompareExchange(ref mRequest, null, request) == request && ZenveVoReadEvent != null)
+                bool isStopped;
+                lock (mRequests)
+                {
+                    isStopped = !mRequests.Remove(request);
+                }
+                // a command that was stopped meanwhile reports nothing
+                if (!isStopped && ZenveVoReadEvent != null)
                 {
                     ZenveVoReadEvent(this, new BytesEventArgs(answer));
                 }

@@ -1,5 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using ArduinoVP.Events;
 using ArduinoVP.Properties;
@@ -35,9 +39,9 @@ namespace ArduinoVP.Tests.ArduinoVPTests
             return data;
         }
 
+        // the program's default host, on the test's port
         private static BrivetorComm Connect(int port)
         {
-            Settings.Default.ServerHost = "127.0.0.1";
             Settings.Default.ServerPort = port;
             return new BrivetorComm { UID = 0, SerialCode = "SN-0001" };
         }
@@ -65,6 +69,60 @@ namespace ArduinoVP.Tests.ArduinoVPTests
             finally
             {
                 server.Stop();
+            }
+        }
+
+        private static HttpListenerContext Accept(HttpListener server)
+        {
+            IAsyncResult pending = server.BeginGetContext(null, null);
+            Assert.True(pending.AsyncWaitHandle.WaitOne(10000));
+            return server.EndGetContext(pending);
+        }
+
+        private static void Reply(HttpListenerContext ctx, string cmd)
+        {
+            byte[] body = Encoding.UTF8.GetBytes("{\"Code\":" + ResponseDataObj.CODE_OK + ",\"Cmd\":\"" + cmd + "\"}");
+            ctx.Response.OutputStream.Write(body, 0, body.Length);
+            ctx.Response.Close();
+        }
+
+        // J19: a heartbeat sent while the server builds does not abandon the build
+        [Fact]
+        public void HeartbeatWhileBuildingKeepsTheBuildAnswer()
+        {
+            int port = FreePort();
+            HttpListener server = new HttpListener();
+            server.Prefixes.Add("http://localhost:" + port + "/");
+            server.Start();
+            string source = Path.GetTempFileName();
+            try
+            {
+                BrivetorComm comm = Connect(port);
+                List<string> answered = new List<string>();
+                CountdownEvent done = new CountdownEvent(2);
+                comm.ZenveVoReadEvent += (object sender, BytesEventArgs e) =>
+                {
+                    lock (answered)
+                    {
+                        answered.Add(comm.DecodeResponseObj(e.Data)?.Cmd);
+                    }
+                    done.Signal();
+                };
+
+                comm.SendCmdBuild(source);
+                HttpListenerContext build = Accept(server);
+                comm.SendCmdHeartBeat();
+                Reply(Accept(server), BrivetorCommnadDataObj.JOB_BEAT);
+                Reply(build, BrivetorCommnadDataObj.JOB_BUILD);
+
+                Assert.True(done.Wait(10000));
+                Assert.Contains(BrivetorCommnadDataObj.JOB_BUILD, answered);
+                Assert.Contains(BrivetorCommnadDataObj.JOB_BEAT, answered);
+            }
+            finally
+            {
+                server.Close();
+                File.Delete(source);
             }
         }
 

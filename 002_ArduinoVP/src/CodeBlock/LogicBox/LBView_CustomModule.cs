@@ -51,8 +51,27 @@ namespace ArduinoVP.CodeBlock.LogicBox
                 }
                 lbMgr = gDataObj.GetNewLogicBoxManager(R_ModuleName(ix), true);
             }
-            mLinkLBManager = lbMgr;
+            LinkModule(lbMgr);
             lbMgr.AddReference();
+        }
+
+        /// <summary>
+        /// The box shows its module's name, and follows a rename.
+        /// </summary>
+        private void LinkModule(LogicBoxManager lbMgr)
+        {
+            mLinkLBManager = lbMgr;
+            lbMgr.ModuleInfoChanged += (s, e) => ShowModuleName();
+            ShowModuleName();
+        }
+
+        private void ShowModuleName()
+        {
+            if (mViewModel != null)
+            {
+                mViewModel.Name = mLinkLBManager.DisplayName;
+                UpdateTitleInfo(false);
+            }
         }
 
         private static string R_ModuleName(int ix)
@@ -65,7 +84,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
             if (mViewModel == null)
                 return;
 
-            InitNodeViewStyle_Module(mLinkLBManager == null ? "MW_Module" : mLinkLBManager.DisplayName, true, true, false);
+            InitNodeViewStyle_Module(mLinkLBManager == null ? "MW_Module" : mLinkLBManager.DisplayName, true, false, false);
         }
 
         public override void InitData(bool isOnlyUpdateValue)
@@ -76,7 +95,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
             {
                 if (gDataObj.GetLogicBoxManager(i).UUID == uuid)
                 {
-                    mLinkLBManager = gDataObj.GetLogicBoxManager(i);
+                    LinkModule(gDataObj.GetLogicBoxManager(i));
                 }
             }
         }

@@ -241,12 +241,15 @@ namespace ArduinoVP.CodeBlock.LogicBox {
                 }
 
                 obj = this.CtrlFreq;
-                // The frequency check overwrites ok, so a bad duration followed by a good
-                // frequency still reports success; the result reflects only the frequency box.
-                ok = gDataObj.GetVariableObjFromComboBox(cmbToneFreq, DataTypeEnum.Integer, ref obj);
-                if (ok)
+                // Both boxes are checked, so each shows its own error; the block is valid only
+                // when both are.
+                if (gDataObj.GetVariableObjFromComboBox(cmbToneFreq, DataTypeEnum.Integer, ref obj))
                 {
                     this.CtrlFreq = obj;
+                }
+                else
+                {
+                    ok = false;
                 }
             }
             return ok;

@@ -195,9 +195,6 @@ namespace ArduinoVP.CodeBlock.View
 
         public void SetScaleValue(double val)
         {
-            // Setting the slider below raises ValueChanged; this flag makes that one event be
-            // swallowed so an externally set scale is not reported back as a new scale.
-            mIsSkipScrollEvent = true;
             double pos = 0;
             gDataObj.CurrentBrivetorScale = val;
             if (val > 1)
@@ -230,6 +227,10 @@ namespace ArduinoVP.CodeBlock.View
                 pos = MIDDLE_LEVEL;
             }
 
+            // Setting the slider raises ValueChanged only when the value changes; this flag makes
+            // that one event be swallowed so an externally set scale is not reported back as a
+            // new scale.
+            mIsSkipScrollEvent = mZoomSlider.Value != pos;
             mZoomSlider.Value = pos;
         }
 
