@@ -454,6 +454,21 @@ namespace ArduinoVP
                 case LogicBoxType.M_USER_CODE: return new LBView_UserCoding();
                 case LogicBoxType.M_MULTI_PROC: return new LBView_MultiProc();
                 case LogicBoxType.M_CUSTOM_MODULE: return new LBView_CustomModule();
+                case LogicBoxType.L_LOOP_BREAK: return new LBView_LoopBreak();
+                case LogicBoxType.M_DISTANCE_SENSOR: return new LBView_DistanceSensor();
+                case LogicBoxType.M_IR_DISTANCE: return new LBView_IR_Distance();
+                case LogicBoxType.M_BLUETOOTH: return new LBView_Bluetooth();
+                case LogicBoxType.M_WIRELESS_JOYSTICK: return new LBView_WirelessJoystick();
+                case LogicBoxType.M_DIGITAL_READ: return new LBView_DigitalRead();
+                case LogicBoxType.M_TEMP_HUM_DHT11: return new LBView_DHT11();
+                case LogicBoxType.M_SOIL_MOISTURE: return new LBView_SoilMoisture();
+                case LogicBoxType.M_RAINDROP: return new LBView_Raindrop();
+                case LogicBoxType.M_BRIGHTNESS: return new LBView_Brightness();
+                case LogicBoxType.M_MAIN_BOARD_STATE: return new LBView_MainBoardState();
+                case LogicBoxType.M_FAN_STATE: return new LBView_FanState();
+                case LogicBoxType.M_WATER_PUMP_STATE: return new LBView_WaterPumpState();
+                case LogicBoxType.M_PLANT_LIGHT: return new LBView_PlantLight();
+                case LogicBoxType.M_PLANT_LIGHT_STATE: return new LBView_PlantLightState();
                 default: return null;
             }
         }

@@ -166,6 +166,13 @@ namespace ArduinoVP.Properties
         }
 
         [ApplicationScopedSetting]
+        [DefaultSettingValue("27")]
+        public int PinPlantLight
+        {
+            get { return (int)this["PinPlantLight"]; }
+        }
+
+        [ApplicationScopedSetting]
         [DefaultSettingValue("6")]
         public int PinColorLed
         {

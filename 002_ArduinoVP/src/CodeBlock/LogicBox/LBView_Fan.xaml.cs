@@ -13,6 +13,13 @@ namespace ArduinoVP.CodeBlock.LogicBox
     public partial class LBView_Fan : LBViewBase
     {
         static readonly int FAN_PIN = ArduinoVP.Properties.Settings.Default.PinFan;
+
+        /// <summary>
+        /// The pin that the box drives, and its name in the source view; LBView_PlantLight drives
+        /// another.
+        /// </summary>
+        protected virtual int Pin => FAN_PIN;
+        protected virtual string PinName => "FAN_PIN";
         
         public static readonly string KEY_FAN_TICK    = "LB_FAN_TICK";
 
@@ -128,7 +135,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
                 , this.TaskID-1
                 , this.TimerIx
                 , this.FanTick.GetCodeVariable_IntType(0)
-                , FAN_PIN
+                , Pin
                 , 1
                 , 1
                 );
@@ -158,7 +165,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
                 // goes out as 0x01, 0x2C, and 70000 wraps to 4464.
                 ms.WriteByte((byte)(v >> 8)); //Only allow 16 bit (0 ~ 65535)
                 ms.WriteByte((byte)v); 
-                ms.WriteByte((byte)FAN_PIN); //A pin number
+                ms.WriteByte((byte)Pin); //A pin number
                 ms.WriteByte(1); //1, start at initial as HIGH
                 ms.WriteByte(1); //Turn ON
 
@@ -179,7 +186,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
             else
             {
 
-                this.AddSource_DigitalWrite(p, "FAN_PIN", "HIGH");
+                this.AddSource_DigitalWrite(p, PinName, "HIGH");
                 if(this.FanTick.IsConst)
                 {
                     // A constant that does not parse falls back to 0.
@@ -195,7 +202,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
                 
                 // This pairs with the HIGH write above, so the example source always switches the
                 // fan back off after the delay.
-                this.AddSource_DigitalWrite(p, "FAN_PIN", "LOW");
+                this.AddSource_DigitalWrite(p, PinName, "LOW");
             }
             return p;
         }
