@@ -53,11 +53,12 @@ namespace ArduinoVP.CodeBlock.LogicBox
         }
 
         /// <summary>
-        /// The board's debug-play subtype and its parameters; null where the board has no command.
+        /// The board's debug-play subtype and its parameters, read once the box is valid; only
+        /// asked for where the box has a subtype.
         /// </summary>
         protected virtual byte[] DebugPlayData
         {
-            get { return mPlayType == 0 ? null : new[] { mPlayType }; }
+            get { return new[] { mPlayType }; }
         }
 
         protected override void InitNodeView()
@@ -135,7 +136,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
 
         public override byte[] GetDebugPlayCmd()
         {
-            if (DebugPlayData == null || !DoValidation())
+            if (mPlayType == 0 || !DoValidation())
                 return null;
             MemoryStream ms = new MemoryStream();
             ms.WriteByte(ArduinoProtocol.CMD_DEBUG_PLAY);

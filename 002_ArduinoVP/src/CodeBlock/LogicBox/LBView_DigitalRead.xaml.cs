@@ -41,7 +41,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
 
         protected override byte[] DebugPlayData
         {
-            get { return new[] { ArduinoProtocol.DBG_PLAY_DIGITAL_READ, (byte)(BodyVar == null ? 4 : BodyVar.GetIntValue(4)) }; }
+            get { return new[] { ArduinoProtocol.DBG_PLAY_DIGITAL_READ, (byte)BodyVar.GetIntValue(4) }; }
         }
     }
 }
