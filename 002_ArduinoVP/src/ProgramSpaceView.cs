@@ -171,6 +171,13 @@ namespace ArduinoVP
             if (copy != null)
             {
                 source.LinkLogicBox.CopyDataListTo(copy.LinkLogicBox);
+                LBView_UserCoding userCode = copy as LBView_UserCoding;
+                if (userCode != null)
+                {
+                    // The copy keeps the function name that it was made with.
+                    copy.LinkLogicBox.SetDataString(LBView_UserCoding.KEY_USERCODE_NAME, userCode.UserCodeName);
+                    gDataObj.AddLBUserCode(userCode);
+                }
                 copy.LinkNodeViewModel.X = source.LinkNodeViewModel.X + 30;
                 copy.LinkNodeViewModel.Y = source.LinkNodeViewModel.Y + 30;
                 copy.InitData(true);
