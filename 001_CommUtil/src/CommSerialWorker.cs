@@ -105,12 +105,13 @@ namespace CommUtil
             try
             {
                 RegistryKey baseKey = Registry.LocalMachine;
-                RegistryKey serialKey = baseKey.OpenSubKey("HARDWARE").OpenSubKey("DEVICEMAP").OpenSubKey("SERIALCOMM");
+                RegistryKey serialKey = baseKey.OpenSubKey(@"HARDWARE\DEVICEMAP\SERIALCOMM");
                 String[] valNames = serialKey.GetValueNames();
                 foreach (String name in valNames)
                 {
                     retList.Add(serialKey.GetValue(name).ToString());
                 }
+                serialKey.Close();
             }
             catch (Exception)
             {
@@ -128,8 +129,8 @@ namespace CommUtil
             {
                 mSerialWorker.CancelAsync();
                 mSerialWorkerFinishEvent.WaitOne();
-                mSerialWorker = null;
             }
+            mSerialWorker = null;
         }
 
         /**

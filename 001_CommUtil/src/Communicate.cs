@@ -257,6 +257,7 @@ namespace CommUtil
                     retStream.Write(buf, 0, bytesRead);
                 }
                 retStream.Position = 0;
+                mLastHttpStatusCode = httpWebResponse.StatusCode;
             }
             catch (WebException e)
             {
@@ -306,7 +307,7 @@ namespace CommUtil
         public String SetCmdValue(String cgi, String cmd, String val)
         {
             String ret = "";
-            String rsp = this.HttpGetPage(String.Format("http://{0}/test/{1}?{2}={3}", this.mHost, cgi, cmd, val));
+            String rsp = this.HttpGetPage(String.Format("http://{0}/test/{1}?{2}={3}", this.mHost, cgi, cmd, Uri.EscapeDataString(val)));
             if (!StringUtil.IsStrNull(rsp) && rsp.StartsWith("0200 "))
             {
                 int pos = rsp.IndexOf(cmd);
@@ -326,7 +327,7 @@ namespace CommUtil
             request.Proxy = WebRequest.DefaultWebProxy;
             request.Headers.Set("Cache-Control", "no-cache");
             request.Method = "POST";
-            String postData = "json=" + queryJson;
+            String postData = "json=" + WebUtility.UrlEncode(queryJson);
             byte[] data = new System.Text.ASCIIEncoding().GetBytes(postData);
             request.ContentLength = data.Length;
 

@@ -250,7 +250,10 @@ namespace CommUtil
     {
       if (img != null)
       {
-        form.Icon = Icon.FromHandle(new Bitmap(img).GetHicon());
+        using (Bitmap bmp = new Bitmap(img))
+        {
+          form.Icon = Icon.FromHandle(bmp.GetHicon());
+        }
       }
     }
 
@@ -456,6 +459,7 @@ namespace CommUtil
         }
       }
 
+      g.Dispose();
       box.DropDownWidth = width;
     }
 

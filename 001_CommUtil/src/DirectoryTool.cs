@@ -94,7 +94,7 @@ namespace CommUtil
           {
             foreach (String ss in FileNameList)
             {
-              if (inFileType == null)
+              if (inFileType == null || inFileType.Length == 0)
               {
                 ioFileList.Add(ss);
               }

@@ -19,7 +19,11 @@ namespace CommUtil
 
       foreach (DirectoryInfo d in di.GetDirectories())
       {
-        index += GetAllFiles(d, searchPattern, myFiles);
+        try
+        {
+          index += GetAllFiles(d, searchPattern, myFiles);
+        }
+        catch (UnauthorizedAccessException) { }
       }
 
       return index;
@@ -184,7 +188,7 @@ namespace CommUtil
 
       try
       {
-        oriFs = new FileStream(src, FileMode.Open);
+        oriFs = new FileStream(src, FileMode.Open, FileAccess.Read);
         newFs = new FileStream(dest, FileMode.Create);
 
         if (oriFs.Length > headerSize)
@@ -250,7 +254,7 @@ namespace CommUtil
       FileStream myStreamRead = null;
       try
       {
-        myStreamRead = new FileStream(filename, FileMode.Open);
+        myStreamRead = new FileStream(filename, FileMode.Open, FileAccess.Read);
         byte[] readBuffer = new byte[myStreamRead.Length];
         int readLen = myStreamRead.Read(readBuffer, 0, readBuffer.Length);
         result = System.Text.Encoding.UTF8.GetString(readBuffer);

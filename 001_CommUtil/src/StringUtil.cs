@@ -754,7 +754,7 @@ namespace CommUtil
     }
     /// <summary>
     /// Reads two hex digits per byte with no separators, so "1F0A" gives {0x1F, 0x0A}. A pair that
-    /// is not hex becomes 0.
+    /// is not hex becomes 0, and an odd last digit is ignored.
     /// </summary>
     public static byte[] ParseHexStringNoSeparator( String str )
     {
@@ -764,7 +764,7 @@ namespace CommUtil
         int len = str.Length;
         result = new byte[len / 2];
         int resultIdx = 0;
-        for ( int i = 0; i < len; i += 2 )
+        for ( int i = 0; i + 1 < len; i += 2 )
         {
           String s = str.Substring( i, 2 );
           result[resultIdx++] = ( byte ) ParseInt32Hex( s, 0 );
@@ -790,7 +790,7 @@ namespace CommUtil
     /// <summary>
     /// Writes each byte as two upper-case hex digits separated by commas, with "0x" before each
     /// when isAddOX is set: {1, 255} gives "01,FF" or "0x01,0xFF". dumpSize is cut back to the end
-    /// of the array.
+    /// of the array, and nothing to dump gives "".
     /// </summary>
     public static String DumpByteArray( byte[] datas, int startIx, int dumpSize, bool isAddOX )
     {
@@ -802,6 +802,10 @@ namespace CommUtil
       }
 
       int endIx = startIx + dumpSize;
+      if ( endIx <= startIx )
+      {
+        return "";
+      }
 
       if ( isAddOX )
       {

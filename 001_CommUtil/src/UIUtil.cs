@@ -36,6 +36,7 @@ namespace CommUtil
       {
         ctrl.Text = saveFileDlg.FileName;
       }
+      saveFileDlg.Dispose();
     }
 
     /// <summary>
@@ -103,6 +104,7 @@ namespace CommUtil
 
       // Keeps the drop-down at least as wide as the box itself, so it can only grow beyond the
       // control.
+      g.Dispose();
       if ( maxWidth < box.Width )
         maxWidth = box.Width;
 
@@ -257,8 +259,9 @@ namespace CommUtil
 
       // Snaps Value to the nearest multiple of TickFrequency: with frequency 5, 7 becomes 5 and 8
       // becomes 10. Math.Round rounds halves to even, so with frequency 2 a value of 5 becomes 4.
+      // A multiple past either end is held at that end.
       int intervalVal = Convert.ToInt32(Math.Round(bar.Value * 1.0 / bar.TickFrequency));
-      bar.Value = bar.TickFrequency * intervalVal;
+      bar.Value = Math.Min(bar.Maximum, Math.Max(bar.Minimum, bar.TickFrequency * intervalVal));
     }
   }
 }

@@ -290,6 +290,10 @@ namespace CommUtil.MyControl
             {
                 components.Dispose();
             }
+            if (disposing && mBlankTimer != null)
+            {
+                mBlankTimer.Dispose();
+            }
             base.Dispose(disposing);
         }
 

@@ -21,6 +21,8 @@ namespace CommUtil.MyControl
         {
             InitializeComponent();
             this.Text = title;
+            // SafeShow and SafeHide find the UI thread through the handle, so it is made here.
+            CreateHandle();
         }
 
         public int StepInterval

@@ -28,7 +28,10 @@ namespace CommUtil.Properties
         {
             using (Stream stream = typeof(Resources).Assembly.GetManifestResourceStream("CommUtil.Resources." + name + ".png"))
             {
-                return new Bitmap(new Bitmap(stream));
+                using (Bitmap image = new Bitmap(stream))
+                {
+                    return new Bitmap(image);
+                }
             }
         }
     }

@@ -15,7 +15,8 @@ namespace CommUtil.ToolKit
     private ObjectCollection mValues;
     public ComboBoxWithValues()
     {
-      mValues = new ObjectCollection(this);
+      // owned by a combo box that is never shown, so the values never reach this one's list
+      mValues = new ObjectCollection(new ComboBox());
     }
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
     [Editor("System.Windows.Forms.Design.ListControlStringCollectionEditor, System.Design, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a", typeof(UITypeEditor))]

@@ -98,9 +98,9 @@ namespace CommUtil.ToolKit
       int fadeCount = FadeStepCount;
       int fullWidth = this.Width;
 
-      // With FadeStepCount 0 the change is neither animated nor applied to the drawn range.
+      // With FadeStepCount 0 the change is not animated: the new range is drawn in one step.
       if ( fadeCount == 0 )
-        return;
+        fadeCount = 1;
 
       int distance = mNowPosEnd - mNowPosStart;
 
@@ -168,13 +168,15 @@ namespace CommUtil.ToolKit
         foreach ( var fadeObj in mFadeList )
         {
           var valRect = new System.Drawing.Rectangle( fadeObj.StartPos, 0, fadeObj.EndPos - fadeObj.StartPos, this.Height );
-          e.Graphics.FillRectangle( new SolidBrush( fadeObj.FillColor ), valRect );
+          using ( SolidBrush brush = new SolidBrush( fadeObj.FillColor ) )
+            e.Graphics.FillRectangle( brush, valRect );
         }
       }
       else
       {
         var valRect = new System.Drawing.Rectangle( mNowPosStart, 0, mNowPosEnd - mNowPosStart, this.Height );
-        e.Graphics.FillRectangle( new SolidBrush( this.ForeColor ), valRect );
+        using ( SolidBrush brush = new SolidBrush( this.ForeColor ) )
+          e.Graphics.FillRectangle( brush, valRect );
       }
 
       if ( IsSupportNegative )

@@ -33,8 +33,10 @@ namespace CommUtil.ToolKit
                 // track still fits inside the control.
                 mArrWidth = (int)(20.0f * (mBarHeight / 10.0f));
                 mLeftSpace = mArrWidth;
-                mArrMinImg = UIUtil.GetResizedImage(Properties.Resources.arr_min, mArrWidth, mArrWidth);
-                mArrMaxImg = UIUtil.GetResizedImage(Properties.Resources.arr_max, mArrWidth, mArrWidth);
+                if (mArrMinImg != null) mArrMinImg.Dispose();
+                if (mArrMaxImg != null) mArrMaxImg.Dispose();
+                using (Bitmap img = Properties.Resources.arr_min) mArrMinImg = UIUtil.GetResizedImage(img, mArrWidth, mArrWidth);
+                using (Bitmap img = Properties.Resources.arr_max) mArrMaxImg = UIUtil.GetResizedImage(img, mArrWidth, mArrWidth);
             }
         }
 
@@ -89,6 +91,7 @@ namespace CommUtil.ToolKit
             set
             {
                 mColorON = value;
+                if (mBrushOn != null) mBrushOn.Dispose();
                 mBrushOn = new SolidBrush(mColorON);
             }
         }
@@ -101,6 +104,7 @@ namespace CommUtil.ToolKit
             set
             {
                 mColorOff = value;
+                if (mBrushOff != null) mBrushOff.Dispose();
                 mBrushOff = new SolidBrush(mColorOff);
             }
         }
@@ -326,6 +330,7 @@ namespace CommUtil.ToolKit
         private void CheckBarChangedAndUpdatePosition(int x)
         {
             float tNowLPercent = (float)(x - mLeftSpace) / (Width - (2 * mLeftSpace));
+            tNowLPercent = Math.Max(0.0f, Math.Min(1.0f, tNowLPercent));
             
             // The min handle is capped at the max handle and the max handle is floored at the min
             // handle, and the setters clamp to 0..1, so PercentageMin ≤ PercentageMax holds after

@@ -30,7 +30,8 @@ namespace CommUtil.ToolKit
                 // on either end of the track stays 5 pixels inside the control.
                 mKnobWidth = (int)(20.0f * (mBarHeight / 10.0f));
                 mLeftSpace = (mKnobWidth / 2) + 5;
-                mKnobImg = UIUtil.GetResizedImage(Properties.Resources.knobs, mKnobWidth, mKnobWidth);
+                if (mKnobImg != null) mKnobImg.Dispose();
+                using (Bitmap img = Properties.Resources.knobs) mKnobImg = UIUtil.GetResizedImage(img, mKnobWidth, mKnobWidth);
             }
         }
 
@@ -56,6 +57,7 @@ namespace CommUtil.ToolKit
             set
             {
                 mColorON = value;
+                if (mBrushOn != null) mBrushOn.Dispose();
                 mBrushOn = new SolidBrush(mColorON);
             }
         }
@@ -68,6 +70,7 @@ namespace CommUtil.ToolKit
             set
             {
                 mColorOff = value;
+                if (mBrushOff != null) mBrushOff.Dispose();
                 mBrushOff = new SolidBrush(mColorOff);
             }
         }
@@ -194,12 +197,13 @@ namespace CommUtil.ToolKit
         bool mIsMosueDown = false;
         /// <summary>
         /// Any pointer x becomes the new fraction, with no hit test: x 373 gives (373 - 15)/717 ≈
-        /// 0.499. Positions beyond the margins are clamped by Percentage, and a change raises the
+        /// 0.499. Positions beyond the margins are clamped to the ends, and a change raises the
         /// event synchronously through the tick handler.
         /// </summary>
         private void CheckBarChangedAndUpdatePosition(int x)
         {
             float tNowLPercent = (float)(x - mLeftSpace) / (Width - (2 * mLeftSpace));
+            tNowLPercent = Math.Max(0.0f, Math.Min(1.0f, tNowLPercent));
 
             if (Percentage != tNowLPercent)
             {

@@ -152,6 +152,7 @@ namespace ArduinoVP.Tests.CommUtilTests
             Assert.Equal(3, FileUtil.GetAllFiles(mDir, all));
             ArrayList logs = DirectoryTool.GetSubFilesList(sub, "log");
             Assert.Equal(new[] { Path.Combine(sub, "archive.v2.log") }, logs.Cast<string>());
+            Assert.Equal(2, DirectoryTool.GetSubFilesList(sub).Count);
             ArrayList dirs = new ArrayList();
             DirectoryTool.GetSubDirectoryList(mDir, dirs);
             Assert.Equal(new[] { sub, mDir }, dirs.Cast<string>());
@@ -160,6 +161,13 @@ namespace ArduinoVP.Tests.CommUtilTests
             Assert.True(FileUtil.RemoveHeaderFile(Path.Combine(sub, "archive.v2.log"), stripped, 4));
             Assert.Equal("456789", File.ReadAllText(stripped));
             Assert.False(FileUtil.RemoveHeaderFile(Path.Combine(mDir, "none"), stripped, 4));
+
+            // a file that another reader holds open is read, and copied without its header
+            using (new FileStream(Path.Combine(mDir, "a.txt"), FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.Equal("héllo", FileUtil.GetStringFromFile(Path.Combine(mDir, "a.txt")));
+                Assert.True(FileUtil.RemoveHeaderFile(Path.Combine(mDir, "a.txt"), stripped, 1));
+            }
         }
     }
 }

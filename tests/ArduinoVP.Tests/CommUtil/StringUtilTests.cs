@@ -50,6 +50,9 @@ namespace ArduinoVP.Tests.CommUtilTests
             Assert.Equal("0x01,0xFF", StringUtil.DumpByteArray(new byte[] { 1, 255 }, true));
             Assert.Equal(new byte[] { 31, 10 }, StringUtil.ParseNumString("0x1F, 10", false));
             Assert.Equal(new byte[] { 0x1F, 0x0A }, StringUtil.ParseHexStringNoSeparator("1F0A"));
+            Assert.Equal(new byte[] { 0x1F }, StringUtil.ParseHexStringNoSeparator("1F0"));
+            Assert.Equal("", StringUtil.DumpByteArray(new byte[0]));
+            Assert.Equal("", StringUtil.DumpByteArray(new byte[] { 1, 255 }, 2, 1));
             Assert.Null(StringUtil.ParseHexString(""));
             Assert.Equal(new byte[] { 0x41, 0x42 }, StringUtil.StrToByteArray("AB"));
             Assert.Equal(15, StringUtil.GetFixRandomStr(15, new Random(3)).Length);

@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using CommUtil;
 using CommUtil.I18nControl;
@@ -80,6 +82,20 @@ namespace ArduinoVP.Tests.CommUtilTests
             Assert.Equal("High", ControlUtil.GetItemByText("High", box));
             Assert.Equal(1, ControlUtil.FindComboboxItem(box, "Hi"));
 
+            // values set after the handle exists leave the shown items and the selection alone
+            ComboBoxWithValues shown = new ComboBoxWithValues();
+            shown.CreateControl();
+            shown.Items.AddRange(new object[] { "Low", "High" });
+            shown.SelectedIndex = 1;
+            shown.ItemsValue = box.ItemsValue;
+            Assert.Equal(new object[] { "Low", "High" }, shown.Items.Cast<object>());
+            Assert.Equal("90", shown.SelectedItemValue);
+
+            // snapping stays within the bar's range
+            TrackBar bar = new TrackBar { Maximum = 9, TickFrequency = 5, Value = 8 };
+            UIUtil.FixTrackerBarInterval(bar);
+            Assert.Equal(9, bar.Value);
+
             Bitmap resized = UIUtil.GetResizedImage(Fill(Color.Green), 4, 2);
             Assert.Equal(new Size(4, 2), resized.Size);
         }
@@ -114,6 +130,16 @@ namespace ArduinoVP.Tests.CommUtilTests
                 loading.SetPercentage(40);
                 loading.SetTitle("Building");
                 Assert.Equal("Building", loading.Text);
+
+                // shown from a worker thread, it is shown on the thread that made it
+                Thread worker = new Thread(loading.SafeShow);
+                worker.Start();
+                while (worker.IsAlive)
+                {
+                    Application.DoEvents();
+                }
+                Assert.False(loading.InvokeRequired);
+                Assert.True(loading.Visible);
             }
         }
     }
