@@ -34,7 +34,8 @@ namespace ArduinoVP
         private ArduinoProtocol mAP;
         private BackgroundWorker mSerialWorker;
 
-        private ManualResetEvent mSerialWorkerFinishEvent = new ManualResetEvent(false);
+        // signalled while no session runs, so WaitStop returns at once
+        private ManualResetEvent mSerialWorkerFinishEvent = new ManualResetEvent(true);
         private ManualResetEvent mWaitEvent = new ManualResetEvent(false);
 
         public ArduinoCommManager()
@@ -288,7 +289,7 @@ namespace ArduinoVP
             }
             catch (Exception)
             {
-                // do nothing
+                mCommWorker.Stop();
             }
             // This is signalled on every exit path, including exceptions, so WaitStop cannot hang
             // once the worker ends.

@@ -56,8 +56,8 @@ namespace ArduinoVP
                         // The caption is expected to end in the port in brackets. For example,
                         // "Arduino Uno (COM19)" yields "COM19". If either bracket is missing, the
                         // whole caption is returned.
-                        int pos1 = caption.IndexOf('(');
-                        int pos2 = caption.IndexOf(')');
+                        int pos1 = caption.LastIndexOf('(');
+                        int pos2 = caption.LastIndexOf(')');
                         if (pos1 >= 0 && pos2 >= 0)
                         {
                             caption = caption.Substring(pos1 + 1, pos2 - pos1 - 1);
@@ -68,6 +68,10 @@ namespace ArduinoVP
             }
             catch (ManagementException)
             { /* do nothing */ }
+            finally
+            {
+                searcher.Dispose();
+            }
 
             // Reached when nothing matched or the WMI query threw a ManagementException.
             return null;

@@ -538,6 +538,7 @@ namespace ArduinoVP
                 if ( System.Windows.MessageBox.Show( (String)FindResource("MW_FileNotSaveForceExit"), (String)FindResource("MW_Caution"), MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                 {
                     e.Cancel = true;
+                    return;
                 }
             }
 
@@ -1370,6 +1371,7 @@ namespace ArduinoVP
                 {
                     mDownloadStep = 0;
                     mLogger.Error("Program timeout!");
+                    mProgramProcess.Exited -= Process_Exited;
                     mProgramProcess.Kill();
                     mProgramProcess = null;
                     Process_Exited(null, null);
@@ -1443,7 +1445,8 @@ namespace ArduinoVP
                                 }
                                 catch (Exception ex)
                                 {
-
+                                    // a hex file cut short is not flashed
+                                    total = 0;
                                 }
 
                                 IOUtil.CloseQuietly(fs);
@@ -1821,7 +1824,7 @@ namespace ArduinoVP
 
         private void btnAppClose_Click(object sender, RoutedEventArgs e)
         {
-            if (StringUtil.IsStrNull(mProjectName))
+            if (StringUtil.IsStrNull(mProjectName) || CheckProjectNotSave())
             {
                 if (System.Windows.MessageBox.Show((String)FindResource("MW_FileNotSaveForceExit"), (String)FindResource("MW_Caution"), MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                 {

@@ -285,7 +285,7 @@ namespace ArduinoVP
                     }
 
                     // Call back to trigger the dest task
-                    if (newConnection.SourceConnector.SpotData.TaskID != 0 && this.mLBManager != null)
+                    if (newConnection.SourceConnector.SpotData != null && newConnection.SourceConnector.SpotData.TaskID != 0 && this.mLBManager != null)
                     {
                         LogicBoxData destData = this.mLBManager.GetLogicBox_Do(newConnection.ConnData.DestUUID);
                         if (destData != null)
@@ -344,7 +344,7 @@ namespace ArduinoVP
             this.CodeBlock.Connections.RemoveRange(node.AttachedConnections);
 
             // Remove the node itself.
-            if (this.mLBManager != null)
+            if (this.mLBManager != null && node.LogicBoxView != null)
             {
                 // Both the box view and the data object linked to it are unregistered from the
                 // manager.

@@ -197,12 +197,15 @@ namespace ArduinoVP
                 //再判斷目前顯示 debug step 的 mark
                 if (mSimRunningMarkList != null)
                 {
-                    foreach (SimulateBlockMark dbgMark in mSimRunningMarkList)
+                    lock (mSimRunningMarkList)
                     {
-                        dbgMark.LBView.EnableDebugStepMark(true);
-                        mRemoveSimRunningMarkList.Add(dbgMark);
+                        foreach (SimulateBlockMark dbgMark in mSimRunningMarkList)
+                        {
+                            dbgMark.LBView.EnableDebugStepMark(true);
+                            mRemoveSimRunningMarkList.Add(dbgMark);
+                        }
+                        mSimRunningMarkList.Clear();
                     }
-                    mSimRunningMarkList.Clear();
                 }
 
                 //通知等圖形處理完成
@@ -243,12 +246,16 @@ namespace ArduinoVP
 
                 if (ts.ActiveLinker.LogicBox.LogicBoxView != null && ts.ActiveLinker.LogicBox.LogicBoxView.GetType() != typeof(LBView_MultiProc))
                 {
-                    sbMarkList.Add(new SimulateBlockMark(ts.ActiveLinker.LogicBox.LogicBoxView, currTime + (waitTimeUS * 10000)));
+                    // the UI thread takes the marks from this list, under the same lock
+                    lock (sbMarkList)
+                    {
+                        sbMarkList.Add(new SimulateBlockMark(ts.ActiveLinker.LogicBox.LogicBoxView, currTime + (waitTimeUS * 10000L)));
+                    }
                 }
 
                 if (waitTimeUS > 0)
                 {
-                    ts.TimerWait = currTime + (waitTimeUS * 10000);
+                    ts.TimerWait = currTime + (waitTimeUS * 10000L);
                 }
             }
 
@@ -314,8 +321,12 @@ namespace ArduinoVP
                     if (sr > tempLinker.DoCasesList.Count)
                     {
                         mLogger.Error("SIMULATE: switch index over list. sr:{0}, C:{1}", sr, tempLinker.DoCasesList.Count);
+                        ts.ActiveLinker = null;
                     }
-                    ts.ActiveLinker = tempLinker.DoCasesList[sr - 1];
+                    else
+                    {
+                        ts.ActiveLinker = tempLinker.DoCasesList[sr - 1];
+                    }
                 }
                 
 

@@ -281,7 +281,7 @@ namespace ArduinoVP
                 }
                 else
                 {
-                    AppendMessage("Server authorize no response! --> " + e.Data);
+                    AppendMessage("Server authorize no response! --> " + Encoding.UTF8.GetString(e.Data ?? new byte[0]));
                     gIsShutdown = true;
                     mConnectState = 0;
                 }

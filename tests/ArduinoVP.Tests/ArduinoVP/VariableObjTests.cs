@@ -12,6 +12,7 @@ namespace ArduinoVP.Tests.ArduinoVPTests
             VariableObj.SetVarID(0x19);
             VariableObj count = new VariableObj("count", DataTypeEnum.Integer, false) { Value = "x7" };
             VariableObj text = new VariableObj("msg", DataTypeEnum.String, false) { Value = "hi" };
+            VariableObj path = new VariableObj("path", DataTypeEnum.String, false) { Value = "say \"C:\\\"" };
             VariableObj course = new VariableObj("PROJECT_COURSE", DataTypeEnum.Integer, true);
 
             Assert.Equal("gVar_001A", count.GetCodeVariable());
@@ -20,6 +21,7 @@ namespace ArduinoVP.Tests.ArduinoVPTests
             Assert.Equal("gVar_001A=0;", count.GetCodeInitial());
             Assert.Equal("char* gVar_001B=NULL;", text.GetCodeDeclaration());
             Assert.Equal("gVar_001B=strdup(\"hi\");", text.GetCodeInitial());
+            Assert.Equal("gVar_001C=strdup(\"say \\\"C:\\\\\\\"\");", path.GetCodeInitial());
             Assert.Equal("gVar_001A", count.GetCodeVariable_IntType());
             Assert.Equal("", text.GetCodeVariable_IntType());
 
@@ -36,6 +38,8 @@ namespace ArduinoVP.Tests.ArduinoVPTests
 
             Assert.Equal("100", speed.GetCodeVariableOrConst());
             Assert.Equal("\"go\"", word.GetCodeVariableOrConst());
+            word.Value = "a\\b";
+            Assert.Equal("\"a\\\\b\"", word.GetCodeVariableOrConst());
             Assert.Equal("100", speed.GetCodeVariable_IntType());
             Assert.Equal("5", word.GetCodeVariable_IntType(5));
             Assert.Equal(100, speed.GetIntValue());

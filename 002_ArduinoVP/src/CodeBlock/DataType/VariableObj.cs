@@ -169,10 +169,19 @@ namespace ArduinoVP.CodeBlock.DataType
                 if (Type == DataTypeEnum.Integer)
                     return Value;
                 else
-                    return string.Format("\"{0}\"", Value);
+                    return string.Format("\"{0}\"", EscapeCText(Value));
             }
 
             return GetCodeVariable();
+        }
+
+        /// <summary>
+        /// Text for inside a C string literal: a backslash or double quote gets a backslash before
+        /// it, so the text stays one literal.
+        /// </summary>
+        public static string EscapeCText(string text)
+        {
+            return (text ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"");
         }
 
         public string GetCodeDeclaration()
@@ -207,7 +216,7 @@ namespace ArduinoVP.CodeBlock.DataType
             {
                 // strdup allocates on the board's heap at initialisation.
                 codeInitial = string.Format("{0}=strdup(\"{1}\");",
-                            GetCodeVariable(), Value);                
+                            GetCodeVariable(), EscapeCText(Value));
                 
             }
 

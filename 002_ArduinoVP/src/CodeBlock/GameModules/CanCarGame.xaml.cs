@@ -63,12 +63,14 @@ namespace ArduinoVP.CodeBlock.GameModules
 		#region Wire Game 20150407
 		/// <summary>
 		/// Clears the slot and the line of whichever other range was still pending, so only one
-		/// wire follows the mouse. With clickedLine at 0, nothing is cleared.
+		/// wire follows the mouse, and this range's own slot. With clickedLine at 0, only the own
+		/// slot is cleared.
 		/// </summary>
 		private void line8797_MouseDown(object sender, MouseButtonEventArgs e)
 		{
 			//箭頭指向與光源相連的點,因此當三條射線移到這裡時，要先去除之前的值，在重新選擇
 			RemoveBulb(clickedLine);
+			RemoveBulb(1);
 
 			//射線沒歸位，當原先的燈被選中
 			if (clickedLine == 2)
@@ -88,6 +90,7 @@ namespace ArduinoVP.CodeBlock.GameModules
 		{
 			//箭頭指向與光源相連的點,因此當三條射線移到這裡時，要先去除之前的值，在重新選擇
 			RemoveBulb(clickedLine);
+			RemoveBulb(2);
 
 			//射線沒歸位，當原先的燈被選中
 			if (clickedLine == 1)
@@ -105,6 +108,7 @@ namespace ArduinoVP.CodeBlock.GameModules
 		{
 			//箭頭指向與光源相連的點,因此當三條射線移到這裡時，要先去除之前的值，在重新選擇
 			RemoveBulb(clickedLine);
+			RemoveBulb(3);
 
 			//射線沒歸位，當原先的燈被選中
 			if (clickedLine == 1)
@@ -122,6 +126,7 @@ namespace ArduinoVP.CodeBlock.GameModules
 		{
 			//箭頭指向與光源相連的點,因此當三條射線移到這裡時，要先去除之前的值，在重新選擇
 			RemoveBulb(clickedLine);
+			RemoveBulb(4);
 
 			//射線沒歸位，當原先的燈被選中
 			if (clickedLine == 1)

@@ -89,9 +89,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
 			{
 				stringBuilder.Append("|= (");
 			}
-			// Non-integer operands are compared with strcmp against zero, so only equality,
-			// greater, less and not-equal are emitted; GTEQ and LTEQ leave the comparison after
-			// strcmp empty.
+			// Non-integer operands are compared with strcmp against zero, with the same operator.
 			if (this.VarA.Type == DataTypeEnum.Integer)
 			{
 				stringBuilder.Append(this.VarA.GetCodeVariableOrConst() + " ");
@@ -136,8 +134,14 @@ namespace ArduinoVP.CodeBlock.LogicBox
 				case ConditionOP.GT:
 					stringBuilder.Append("> 0");
 					break;
+				case ConditionOP.GTEQ:
+					stringBuilder.Append(">= 0");
+					break;
 				case ConditionOP.LT:
 					stringBuilder.Append("< 0");
+					break;
+				case ConditionOP.LTEQ:
+					stringBuilder.Append("<= 0");
 					break;
 				case ConditionOP.NOT_EQUAL:
 					stringBuilder.Append("!= 0");

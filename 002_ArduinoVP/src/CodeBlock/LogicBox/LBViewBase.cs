@@ -1028,7 +1028,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
             // The old selection is kept only when its index falls inside the leading const
             // entries. The refill below replaces the variable items, so a selected variable's
             // index would no longer match.
-            if (box.SelectedIndex >= 0 && box.SelectedIndex <= constCount)
+            if (box.SelectedIndex >= 0 && box.SelectedIndex < constCount)
                 selIx = box.SelectedIndex;
 
             //更新目前 debug 中的 integer 型態的變數清單

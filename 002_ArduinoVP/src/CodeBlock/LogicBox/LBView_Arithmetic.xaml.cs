@@ -177,10 +177,10 @@ namespace ArduinoVP.CodeBlock.LogicBox
                 this.stackPanel.Children.Insert(this.stackPanel.Children.Count - 1, item);
             }
             // Loaded objects already sit in mArithmeticDataList from deserialization, so only new
-            // ones are appended here.
+            // ones are added here, at the same position as in the panel.
             if (isAdd)
             {
-                this.mArithmeticDataList.Add(dataObj);
+                this.mArithmeticDataList.Insert(this.stackPanel.Children.IndexOf(item), dataObj);
                 UpdateStackPanelHeight();
             }
         }
@@ -205,7 +205,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
             {
                 this.mArithmeticDataList.Remove(item.ArithmeticItemData);
                 this.stackPanel.Children.Remove(item);
-                for (int j = 1; j < this.mArithmeticDataList.Count; j++)
+                for (int j = 0; j < this.mArithmeticDataList.Count; j++)
                 {
                     this.mArithmeticDataList[j].Index = j;
                 }
@@ -373,7 +373,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
 
             if (!this.DoValidation())
             {
-                AddSource_Comment(para, "//Setting Error!");
+                AddSource_Comment(para, "#Setting Error!");
 
                 return para;
             }
@@ -400,7 +400,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
                         case ArithmeticOp.ADD: opStr = "+"; break;
                         case ArithmeticOp.MINUS: opStr = "-"; break;
                         case ArithmeticOp.MULTI: opStr = "*"; break;
-                        case ArithmeticOp.DIVIDE: opStr = "/"; break;
+                        case ArithmeticOp.DIVIDE: opStr = "//"; break;
                         case ArithmeticOp.MOD: opStr = "%"; break;
                         case ArithmeticOp.AND: opStr = "&"; break;
                         case ArithmeticOp.OR: opStr = "|"; break;
@@ -416,7 +416,8 @@ namespace ArduinoVP.CodeBlock.LogicBox
                         bStr = LBViewBase.GetVariableSourceCode(item.VarB, true);
                     }
 
-                    // The Python line is the same expression without the trailing semicolon.
+                    // The Python line is the same expression without the trailing semicolon, with
+                    // the integer division operator.
                     para.Inlines.Add(new Run(LBViewBase.GetVariableSourceCode(item.VarRes, true)) { Foreground = SOURCE_BRUSH_VALUE });
                     para.Inlines.Add(new Run(" = ") { Foreground = SOURCE_BRUSH_CODE });
 

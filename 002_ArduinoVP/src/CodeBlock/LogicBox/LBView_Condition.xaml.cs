@@ -477,7 +477,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
             // Invalid settings produce only an error comment instead of partial code.
             if (!DoValidation())
             {
-                AddSource_Comment(paragraph, "//Setting Error!");
+                AddSource_Comment(paragraph, "#Setting Error!");
                 return paragraph;
             }
 

@@ -154,7 +154,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
                     {
                         Data.Value = Data.Value.Substring(0, 32);
                     }
-                    strData = string.Format("\"{0}\"", Data.Value);
+                    strData = string.Format("\"{0}\"", VariableObj.EscapeCText(Data.Value));
                 }
             }
             else if (Data.Type == DataTypeEnum.Integer)
@@ -222,7 +222,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
 
             if (Data.IsConst)
             {
-                AddSource_SerialWrite(paragraph, string.Format("\"{0}\"", Data.Value));
+                AddSource_SerialWrite(paragraph, string.Format("\"{0}\"", VariableObj.EscapeCText(Data.Value)));
             }
             else
             {
@@ -243,7 +243,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
 
             if (!DoValidation())
             {
-                AddSource_Comment(paragraph, string.Format("//Setting Error!"));
+                AddSource_Comment(paragraph, string.Format("#Setting Error!"));
                 return paragraph;
             }
 

@@ -239,7 +239,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
 
             if (!DoValidation())
             {
-                AddSource_Comment(paragraph, string.Format("//Setting Error!"));
+                AddSource_Comment(paragraph, string.Format("#Setting Error!"));
                 return paragraph;
             }
 
@@ -253,8 +253,9 @@ namespace ArduinoVP.CodeBlock.LogicBox
                 else if (TimerUnit == TimerDelayUnit.MINUTE)
                     num *= 6000;
                 paragraph.Inlines.Add(new Run(string.Format("time.sleep(")) { Foreground = SOURCE_BRUSH_CODE });
-                // N2 keeps two decimals, so the smallest step, 1 x10ms, prints as 0.01.
-                paragraph.Inlines.Add(new Run(string.Format("{0:N2}", num / 1000)) { Foreground = SOURCE_BRUSH_VALUE });
+                // F2 keeps two decimals, so the smallest step, 1 x10ms, prints as 0.01; the
+                // invariant culture writes a decimal point and no grouping.
+                paragraph.Inlines.Add(new Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:F2}", num / 1000)) { Foreground = SOURCE_BRUSH_VALUE });
                 paragraph.Inlines.Add(new Run(string.Format(")")) { Foreground = SOURCE_BRUSH_CODE });
             }
             else if (Delay.Type == DataTypeEnum.Integer)

@@ -142,11 +142,18 @@ namespace ArduinoVP.CodeBlock.LogicBox {
             string varB = "";
             StringBuilder sb = new StringBuilder();
             getEquationSource(ref varA, ref varB);
-            // Frees the old target buffer and duplicates the source with strdup, so each
-            // assignment owns its own copy. The free-then-NULL order leaves the target NULL when
-            // the source is NULL.
-            sb.AppendFormat("if ({0} != NULL) {{ free({0}); {0}=NULL; }}\r\n", varA);
-            sb.AppendFormat("if ({1} != NULL) {{ {0} = strdup({1}); }}\r\n", varA, varB);
+            // An integer is assigned. A string frees the old target buffer and duplicates the
+            // source with strdup, so each assignment owns its own copy. The free-then-NULL order
+            // leaves the target NULL when the source is NULL.
+            if (this.EquationA.Type == DataTypeEnum.Integer)
+            {
+                sb.AppendFormat("{0} = {1};\r\n", varA, varB);
+            }
+            else
+            {
+                sb.AppendFormat("if ({0} != NULL) {{ free({0}); {0}=NULL; }}\r\n", varA);
+                sb.AppendFormat("if ({1} != NULL) {{ {0} = strdup({1}); }}\r\n", varA, varB);
+            }
             sb.AppendFormat("FM_ArithmeticInit(&gFCModule[{0}]);", this.ModuleID - 1);
             return sb.ToString();
         }
@@ -198,9 +205,9 @@ namespace ArduinoVP.CodeBlock.LogicBox {
 
                 if (this.EquationB.IsConst)
                 {
-                    // String constants are wrapped in quotes, with no escaping of quotes inside
-                    // the value.
-                    varB = string.Format("\"{0}\"", this.EquationB.Value);
+                    // String constants are wrapped in quotes, with quotes and backslashes inside
+                    // the value escaped.
+                    varB = string.Format("\"{0}\"", VariableObj.EscapeCText(this.EquationB.Value));
                 }
                 else
                 {
@@ -236,7 +243,7 @@ namespace ArduinoVP.CodeBlock.LogicBox {
         {
             Paragraph line = new Paragraph();
             if (!DoValidation()) {
-                AddSource_Comment(line, "//Setting Error!");
+                AddSource_Comment(line, "#Setting Error!");
                 return line;
             }
 

@@ -510,10 +510,9 @@ namespace ArduinoVP.CodeBlock.LogicBox
                         byte val = 0x00;
                         for (int i = 0; i < mLedPwms.Count; i++)
                         {
-                            // The value is cut to a byte before the range check, so a parsed 300
-                            // becomes 44 and is not clamped to 100. Values that are not constant
-                            // numbers send 0.
-                            val = (byte)StringUtil.ParseInt32(LED_PWM_LIST[i].Value, MIN_PWM_VALUE);
+                            // The value is clamped to 0..100 before it is cut to a byte, so a parsed
+                            // 300 sends 100. Values that are not constant numbers send 0.
+                            val = (byte)Math.Max(MIN_PWM_VALUE, Math.Min(MAX_PWM_VALUE, StringUtil.ParseInt32(LED_PWM_LIST[i].Value, MIN_PWM_VALUE)));
 
                             if (val < MIN_PWM_VALUE) val = (byte)MIN_PWM_VALUE;
                             else if (val > MAX_PWM_VALUE) val = (byte)MAX_PWM_VALUE;
@@ -524,7 +523,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
 
                     case LED_Style.SideToSide:
                         byte tmpVal = 0x00;
-                        tmpVal = (byte)StringUtil.ParseInt32(LED_STS_Speed.Value, MIN_PWM_VALUE);
+                        tmpVal = (byte)Math.Max(MIN_PWM_VALUE, Math.Min(MAX_PWM_VALUE, StringUtil.ParseInt32(LED_STS_Speed.Value, MIN_PWM_VALUE)));
 
                         if (tmpVal < MIN_PWM_VALUE) tmpVal = (byte)MIN_PWM_VALUE;
                         else if (tmpVal > MAX_PWM_VALUE) tmpVal = (byte)MAX_PWM_VALUE;

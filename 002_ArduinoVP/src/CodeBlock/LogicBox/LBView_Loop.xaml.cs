@@ -268,7 +268,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
             Paragraph item = new Paragraph();
             if (!DoValidation())
             {
-                AddSource_Comment(item, "//Setting Error!");
+                AddSource_Comment(item, "#Setting Error!");
                 return item;
             }
 

@@ -564,7 +564,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
 
             if (!DoValidation())
             {
-                AddSource_Comment(sourceCode, "//Setting Error!");
+                AddSource_Comment(sourceCode, "#Setting Error!");
                 return sourceCode;
             }
 

@@ -200,8 +200,6 @@ namespace ArduinoVP.CodeBlock.LogicBox {
                 return para;
             }
 
-            AddSource_AnalogWrite(para, "WATER_PUMP_PIN", CtrlSpeed.Value);
-
             if (CtrlSpeed.IsConst) {
                 int speed = StringUtil.ParseInt32(CtrlSpeed.Value);
                 AddSource_AnalogWrite(para, "WATER_PUMP_PIN", speed.ToString());

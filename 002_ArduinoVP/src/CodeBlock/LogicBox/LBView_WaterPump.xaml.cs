@@ -404,7 +404,7 @@ namespace ArduinoVP.CodeBlock.LogicBox {
                         for (int i = 0; i < mLedPwms.Count; i++) {
                             // Text that does not parse becomes 0, and the result is then limited
                             // to the range 0–100.
-                            bV = (byte)StringUtil.ParseInt32(LED_PWM_LIST[i].Value, MIN_PWM_VALUE);
+                            bV = (byte)System.Math.Max(MIN_PWM_VALUE, System.Math.Min(MAX_PWM_VALUE, StringUtil.ParseInt32(LED_PWM_LIST[i].Value, MIN_PWM_VALUE)));
                             if (bV < MIN_PWM_VALUE)
                                 bV = (byte)MIN_PWM_VALUE;
                             else if (bV > MAX_PWM_VALUE) {

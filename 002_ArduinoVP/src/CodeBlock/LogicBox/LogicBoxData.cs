@@ -182,9 +182,8 @@ namespace ArduinoVP.CodeBlock.LogicBox
                 kvObj = AddNewDataKV(key);
             }
 
-            // The key is created before the value is set, so a null val still leaves an empty key
-            // behind.
-            kvObj.VALUE = val.ToString();
+            // A null val is stored as null.
+            kvObj.VALUE = val;
         }
 
         /// <summary>
@@ -294,8 +293,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
         /// <returns></returns>
         public bool InsertOutputConnector(ConnectorDataObj connObj, int index)
         {
-            // The insert always reports false, even though the connector is added.
-            bool isOk = false;
+            bool isOk = true;
 
             Outputs.Insert(index, connObj);
 

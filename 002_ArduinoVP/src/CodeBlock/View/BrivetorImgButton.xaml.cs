@@ -61,8 +61,7 @@ namespace ArduinoVP.CodeBlock.View {
 
         public ImageSource ImgSource {
             get { return mBtnPlay.Source; }
-            // Setting the property fires the callback, which sets this property again; the second
-            // set sees no change, so the recursion stops there.
+            // Setting the property fires the callback, which shows the image; so does a binding.
             set {
                 SetValue(ImgSourceProperty, value);
                 mBtnPlay.Source = value;
@@ -74,7 +73,7 @@ namespace ArduinoVP.CodeBlock.View {
             if (control == null) {
                 return;
             }
-            control.ImgSource = e.NewValue as ImageSource;
+            control.mBtnPlay.Source = e.NewValue as ImageSource;
         }
 
         private void mBtnPlay_MouseEnter(object sender, MouseEventArgs e) {

@@ -94,7 +94,7 @@ namespace ArduinoVP.CodeBlock.View
             Canvas.SetTop(overViewRect, moveY);
             Canvas.SetLeft(overViewRect, moveX);
 
-            if (ViewBlockPositionChangedEvent != null)
+            if (isTriggerEvent && ViewBlockPositionChangedEvent != null)
             {
                 // Positions are reported as fractions of the canvas size; before Loaded has set
                 // the canvas size, these divide by zero and give NaN or infinity.

@@ -145,8 +145,9 @@ namespace ArduinoVP.CodeBlock.View
                     p.BeginOutputReadLine();
                     p.BeginErrorReadLine(); 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    System.Windows.Forms.MessageBox.Show("Error! -->" + ex.Message);
                 }
             }
 
@@ -176,6 +177,8 @@ namespace ArduinoVP.CodeBlock.View
             Process p = sender as Process;
             if (p == null)
                 return;
+            // Waits until the redirected output is read to its end, so the error text is whole.
+            p.WaitForExit();
 
 
             // Exit code 0 means the code compiled: the text is saved, the save event fires, and
