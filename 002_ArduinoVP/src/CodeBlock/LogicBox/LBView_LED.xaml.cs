@@ -507,28 +507,28 @@ namespace ArduinoVP.CodeBlock.LogicBox
 
                     case LED_Style.PWM:
 
-                        byte val = 0x00;
+                        int val = 0;
                         for (int i = 0; i < mLedPwms.Count; i++)
                         {
                             // The value is clamped to 0..100 before it is cut to a byte, so a parsed
                             // 300 sends 100. Values that are not constant numbers send 0.
-                            val = (byte)Math.Max(MIN_PWM_VALUE, Math.Min(MAX_PWM_VALUE, StringUtil.ParseInt32(LED_PWM_LIST[i].Value, MIN_PWM_VALUE)));
+                            val = StringUtil.ParseInt32(LED_PWM_LIST[i].Value, MIN_PWM_VALUE);
 
                             if (val < MIN_PWM_VALUE) val = (byte)MIN_PWM_VALUE;
                             else if (val > MAX_PWM_VALUE) val = (byte)MAX_PWM_VALUE;
 
-                            memStream.WriteByte(val);
+                            memStream.WriteByte((byte)val);
                         }
                         break;
 
                     case LED_Style.SideToSide:
-                        byte tmpVal = 0x00;
-                        tmpVal = (byte)Math.Max(MIN_PWM_VALUE, Math.Min(MAX_PWM_VALUE, StringUtil.ParseInt32(LED_STS_Speed.Value, MIN_PWM_VALUE)));
+                        int tmpVal = 0;
+                        tmpVal = StringUtil.ParseInt32(LED_STS_Speed.Value, MIN_PWM_VALUE);
 
                         if (tmpVal < MIN_PWM_VALUE) tmpVal = (byte)MIN_PWM_VALUE;
                         else if (tmpVal > MAX_PWM_VALUE) tmpVal = (byte)MAX_PWM_VALUE;
 
-                        memStream.WriteByte(tmpVal);
+                        memStream.WriteByte((byte)tmpVal);
 
                         break;
                 }

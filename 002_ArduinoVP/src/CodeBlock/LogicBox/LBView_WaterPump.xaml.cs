@@ -400,17 +400,17 @@ namespace ArduinoVP.CodeBlock.LogicBox {
                         break;
 
                     case LED_WS2812_Style.PWM:
-                        byte bV = 0;
+                        int bV = 0;
                         for (int i = 0; i < mLedPwms.Count; i++) {
                             // Text that does not parse becomes 0, and the result is then limited
                             // to the range 0–100.
-                            bV = (byte)System.Math.Max(MIN_PWM_VALUE, System.Math.Min(MAX_PWM_VALUE, StringUtil.ParseInt32(LED_PWM_LIST[i].Value, MIN_PWM_VALUE)));
+                            bV = StringUtil.ParseInt32(LED_PWM_LIST[i].Value, MIN_PWM_VALUE);
                             if (bV < MIN_PWM_VALUE)
                                 bV = (byte)MIN_PWM_VALUE;
                             else if (bV > MAX_PWM_VALUE) {
                                 bV = (byte)MAX_PWM_VALUE;
                             }
-                            ms.WriteByte(bV);
+                            ms.WriteByte((byte)bV);
                         }
                         break;
                     default:
