@@ -35,10 +35,10 @@ namespace CommUtil
       byte[] output = new byte[Math.Max(66, length + length / 20 + 1)];
       int[] htab = new int[HASH_SIZE];
 
-      int p, ip, iref;
+      int p, distance, anchor;
       int hslot;
       int o, off_r, len;
-      int i, j;
+      int i, copyCount;
 
       if (length < 4)
       {
@@ -56,7 +56,7 @@ namespace CommUtil
         htab[i] = 0;
       }
 
-      j = 2;
+      copyCount = 2;
       output[0] = 31;
       output[1] = input[0];
 
@@ -70,14 +70,14 @@ namespace CommUtil
       {
         len = 3;
 
-        iref = p;
+        anchor = p;
         hslot = HASH_FUNCTION(input, p);
         off_r = htab[hslot];
-        ip = iref - off_r;
-        htab[hslot] = iref;
+        distance = anchor - off_r;
+        htab[hslot] = anchor;
 
 
-        if (ip != 0 && ip < MAX_DISTANCE)
+        if (distance != 0 && distance < MAX_DISTANCE)
         {
           if (input[off_r++] == input[p++])
           {
@@ -85,10 +85,10 @@ namespace CommUtil
             {
               if (input[off_r++] == input[p++])
               {
-                p = iref + len;
-                ip--;
+                p = anchor + len;
+                distance--;
 
-                if (ip == 0)
+                if (distance == 0)
                 {
                   byte mask = input[p - 1];
 
@@ -138,25 +138,25 @@ namespace CommUtil
                 //
                 // output copy here
                 //
-                if (j > 0)
+                if (copyCount > 0)
                 {
-                  output[o - j - 1] = (byte)(j - 1);
+                  output[o - copyCount - 1] = (byte)(copyCount - 1);
                 }
                 else
                 {
                   o--;  // 如果沒有普通copy那為么要 o-1 呢? 就是因為有 cp+reference copy這要做
                 }
                 // reset copy_count
-                j = 0;
+                copyCount = 0;
 
                 p -= 3;
 
-                len = p - iref;
+                len = p - anchor;
                 while (len > MAX_LEN - 2)
                 {
-                  output[o++] = (byte)((7 << 5) + (ip >> 8));
+                  output[o++] = (byte)((7 << 5) + (distance >> 8));
                   output[o++] = (byte)(MAX_LEN - 2 - 7 - 2);
-                  output[o++] = (byte)(ip & 255);
+                  output[o++] = (byte)(distance & 255);
 
                   len -= (MAX_LEN - 2);
                 } //while (len > MAX_LEN-2)
@@ -164,14 +164,14 @@ namespace CommUtil
 
                 if (len < 7)
                 {
-                  output[o++] = (byte)((len << 5) + (ip >> 8));
-                  output[o++] = (byte)(ip & 255);
+                  output[o++] = (byte)((len << 5) + (distance >> 8));
+                  output[o++] = (byte)(distance & 255);
                 }
                 else
                 {
-                  output[o++] = (byte)((7 << 5) + (ip >> 8));
+                  output[o++] = (byte)((7 << 5) + (distance >> 8));
                   output[o++] = (byte)(len - 7);
-                  output[o++] = (byte)(ip & 255);
+                  output[o++] = (byte)(distance & 255);
                 }
                 // end output copy
 
@@ -188,16 +188,16 @@ namespace CommUtil
               }//if (input[off_r++] == input[p++])
             }//if (input[off_r++] == input[p++])
           }//if (input[off_r++] == input[p++])
-        }//if (ip != 0 && ip < MAX_DISTANCE)
+        }//if (distance != 0 && distance < MAX_DISTANCE)
 
         // on miss, output the literal byte and move to the next position
-        output[o++] = input[iref];
-        p = iref + 1;
-        j++;
+        output[o++] = input[anchor];
+        p = anchor + 1;
+        copyCount++;
 
-        if (j == MAX_COPY)
+        if (copyCount == MAX_COPY)
         {
-          j = 0;
+          copyCount = 0;
           output[o++] = 31;   // start another block
         }
       }
@@ -207,18 +207,18 @@ namespace CommUtil
       while (p <= ip_bound)
       {
         output[o++] = input[p++];
-        j++;
+        copyCount++;
 
-        if (j == MAX_COPY)
+        if (copyCount == MAX_COPY)
         {
-          j = 0;
+          copyCount = 0;
           output[o++] = 31;
         }
       }
 
-      if (j > 0)
+      if (copyCount > 0)
       {
-        output[o - j - 1] = (byte)(j - 1);
+        output[o - copyCount - 1] = (byte)(copyCount - 1);
       }
       else
       {

@@ -503,9 +503,9 @@ namespace CommUtil
     /// <summary>
     /// Empty entries are kept, so splitting "a, ,b" on ',' gives "a", "" and "b".
     /// </summary>
-    public static String[] TrimSplitStrByChar( String src, char scale )
+    public static String[] TrimSplitStrByChar( String src, char separator )
     {
-      String[] tmpStr = src.Split( scale );
+      String[] tmpStr = src.Split( separator );
       for ( int i = 0; i < tmpStr.Length; i++ )
       {
         tmpStr[i] = tmpStr[i].Trim();

@@ -26,17 +26,17 @@ namespace CommUtil
     /// </summary>
     public static void CommonOpenFile( Control ctrl )
     {
-      OpenFileDialog saveFileDlg = new OpenFileDialog();
+      OpenFileDialog openFileDlg = new OpenFileDialog();
 
       if (ctrl.Text != null)
-        saveFileDlg.FileName = ctrl.Text;
-      saveFileDlg.RestoreDirectory = true;
-      saveFileDlg.CheckFileExists = true;
-      if ( saveFileDlg.ShowDialog() == DialogResult.OK )
+        openFileDlg.FileName = ctrl.Text;
+      openFileDlg.RestoreDirectory = true;
+      openFileDlg.CheckFileExists = true;
+      if ( openFileDlg.ShowDialog() == DialogResult.OK )
       {
-        ctrl.Text = saveFileDlg.FileName;
+        ctrl.Text = openFileDlg.FileName;
       }
-      saveFileDlg.Dispose();
+      openFileDlg.Dispose();
     }
 
     /// <summary>

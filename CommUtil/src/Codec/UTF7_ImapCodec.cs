@@ -92,10 +92,10 @@ namespace CommUtil.Codec
         {
           // if & text is encoded, lets decode it.. 
           // IMAP4 encoding has replaced base64 '/' with ',' - fix it and decode
-          String tmphk = ("+" + text.Substring(i, i1 - i + 1)).Replace(',', '/');
+          String encodedBlock = ("+" + text.Substring(i, i1 - i + 1)).Replace(',', '/');
           // The block gets its '+' back and keeps its closing '-', so the standard UTF-7 decoder
           // can read it.
-          sb.Append(Encoding.UTF7.GetString(Encoding.UTF8.GetBytes(tmphk)));  
+          sb.Append(Encoding.UTF7.GetString(Encoding.UTF8.GetBytes(encodedBlock)));  
         }
         else
         {

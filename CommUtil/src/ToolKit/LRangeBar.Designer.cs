@@ -88,12 +88,12 @@ namespace CommUtil.ToolKit
             this.Name = "LRangeBar";
             this.Size = new System.Drawing.Size(747, 69);
             this.Tag = "";
-            this.Load += new System.EventHandler(this.LTrackBarOnly_Load);
-            this.EnabledChanged += new System.EventHandler(this.LTrackBarOnly_EnabledChanged);
-            this.SizeChanged += new System.EventHandler(this.LTrackBarOnly_SizeChanged);
-            this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.LTrackBarOnly_MouseDown);
-            this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.LTrackBarOnly_MouseMove);
-            this.MouseUp += new System.Windows.Forms.MouseEventHandler(this.LTrackBarOnly_MouseUp);
+            this.Load += new System.EventHandler(this.LRangeBar_Load);
+            this.EnabledChanged += new System.EventHandler(this.LRangeBar_EnabledChanged);
+            this.SizeChanged += new System.EventHandler(this.LRangeBar_SizeChanged);
+            this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.LRangeBar_MouseDown);
+            this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.LRangeBar_MouseMove);
+            this.MouseUp += new System.Windows.Forms.MouseEventHandler(this.LRangeBar_MouseUp);
             this.ResumeLayout(false);
             this.PerformLayout();
 

@@ -388,7 +388,7 @@ namespace CommUtil.ToolKit
             }
         }
 
-        private void LTrackBarOnly_MouseMove(object sender, MouseEventArgs e)
+        private void LRangeBar_MouseMove(object sender, MouseEventArgs e)
         {
             CommonMouseMove(sender, e);
         }
@@ -427,28 +427,28 @@ namespace CommUtil.ToolKit
             mIsMosueDown = false;
         }
 
-        private void LTrackBarOnly_MouseUp(object sender, MouseEventArgs e)
+        private void LRangeBar_MouseUp(object sender, MouseEventArgs e)
         {
             CommonMouseUp(sender, e);
         }
 
-        private void LTrackBarOnly_MouseDown(object sender, MouseEventArgs e)
+        private void LRangeBar_MouseDown(object sender, MouseEventArgs e)
         {
             CommonMouseDown(sender, e);
         }
         #endregion
 
-        private void LTrackBarOnly_SizeChanged(object sender, EventArgs e)
+        private void LRangeBar_SizeChanged(object sender, EventArgs e)
         {
             Invalidate();
         }
 
-        private void LTrackBarOnly_Load(object sender, EventArgs e)
+        private void LRangeBar_Load(object sender, EventArgs e)
         {
 
         }
 
-        private void LTrackBarOnly_EnabledChanged(object sender, EventArgs e)
+        private void LRangeBar_EnabledChanged(object sender, EventArgs e)
         {
 
         }

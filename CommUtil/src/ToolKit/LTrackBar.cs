@@ -226,7 +226,7 @@ namespace CommUtil.ToolKit
             }
         }
 
-        private void LTrackBarOnly_MouseMove(object sender, MouseEventArgs e)
+        private void LTrackBar_MouseMove(object sender, MouseEventArgs e)
         {
             CommonMouseMove(sender, e);
         }
@@ -245,28 +245,28 @@ namespace CommUtil.ToolKit
             mIsMosueDown = false;
         }
 
-        private void LTrackBarOnly_MouseUp(object sender, MouseEventArgs e)
+        private void LTrackBar_MouseUp(object sender, MouseEventArgs e)
         {
             CommonMouseUp(sender, e);
         }
 
-        private void LTrackBarOnly_MouseDown(object sender, MouseEventArgs e)
+        private void LTrackBar_MouseDown(object sender, MouseEventArgs e)
         {
             CommonMouseDown(sender, e);
         }
         #endregion
 
-        private void LTrackBarOnly_SizeChanged(object sender, EventArgs e)
+        private void LTrackBar_SizeChanged(object sender, EventArgs e)
         {
             Invalidate();
         }
 
-        private void LTrackBarOnly_Load(object sender, EventArgs e)
+        private void LTrackBar_Load(object sender, EventArgs e)
         {
 
         }
 
-        private void LTrackBarOnly_EnabledChanged(object sender, EventArgs e)
+        private void LTrackBar_EnabledChanged(object sender, EventArgs e)
         {
 
         }
