@@ -214,7 +214,7 @@ namespace ArduinoVP
                 {
                     mPP_Remain = data;
                     mPP_State = PS_RECEIVE_DATA;
-                    mPacketBuf[1] = (byte)data;
+                    mPacketBuf[1] = data;
                     mPP_Ix = 2;
                 }
                 else
@@ -224,7 +224,7 @@ namespace ArduinoVP
             }
             else if (mPP_State == PS_RECEIVE_DATA)
             {
-                mPacketBuf[mPP_Ix++] = (byte)data;
+                mPacketBuf[mPP_Ix++] = data;
                 mPP_Remain--;
                 if (mPP_Remain == 0)
                 {
@@ -234,7 +234,7 @@ namespace ArduinoVP
             else if (mPP_State == PS_CHECK_SUM)
             {
                 // collect checkSum Data
-                mPacketBuf[mPP_Ix++] = (byte)data;
+                mPacketBuf[mPP_Ix++] = data;
 
                 // A bad checksum silently drops the packet without an ACK. The parser returns to
                 // waiting for a header either way.

@@ -139,10 +139,10 @@ namespace ArduinoVP.CodeBlock.LogicBox
             bytecmd.WriteByte((byte)BUZZER_PIN);
 
             //WriteHIGH? / WriteLOW?, 復帰
-            bytecmd.WriteByte((byte)1);
+            bytecmd.WriteByte(1);
             // Level and recover bytes are both 1, matching the fixed arguments in
             // GetZenveVo_Init.
-            bytecmd.WriteByte((byte)1);
+            bytecmd.WriteByte(1);
 
             retByteCmd = bytecmd.ToArray();
 

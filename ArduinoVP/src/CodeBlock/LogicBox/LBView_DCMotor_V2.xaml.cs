@@ -300,8 +300,8 @@ namespace ArduinoVP.CodeBlock.LogicBox
                 // Byte order is a fixed layout: command, sub-command, version, then enable,
                 // direction, speed and two duration bytes for each motor. The receiver reads by
                 // position, so fields must not be reordered.
-                ms.WriteByte((byte)ArduinoProtocol.CMD_DEBUG_PLAY);
-                ms.WriteByte((byte)ArduinoProtocol.DBG_PLAY_DCMOTOR);
+                ms.WriteByte(ArduinoProtocol.CMD_DEBUG_PLAY);
+                ms.WriteByte(ArduinoProtocol.DBG_PLAY_DCMOTOR);
                 ms.WriteByte((byte)this.DCMotor_Version);
                 ms.WriteByte((byte)EnableMotor_1);
                 // Direction and speed are cast to a byte, so values outside 0..255 wrap silently.

@@ -514,8 +514,8 @@ namespace ArduinoVP.CodeBlock.LogicBox
                             // 300 sends 100. Values that are not constant numbers send 0.
                             val = StringUtil.ParseInt32(LED_PWM_LIST[i].Value, MIN_PWM_VALUE);
 
-                            if (val < MIN_PWM_VALUE) val = (byte)MIN_PWM_VALUE;
-                            else if (val > MAX_PWM_VALUE) val = (byte)MAX_PWM_VALUE;
+                            if (val < MIN_PWM_VALUE) val = MIN_PWM_VALUE;
+                            else if (val > MAX_PWM_VALUE) val = MAX_PWM_VALUE;
 
                             memStream.WriteByte((byte)val);
                         }
@@ -525,8 +525,8 @@ namespace ArduinoVP.CodeBlock.LogicBox
                         int tmpVal = 0;
                         tmpVal = StringUtil.ParseInt32(LED_STS_Speed.Value, MIN_PWM_VALUE);
 
-                        if (tmpVal < MIN_PWM_VALUE) tmpVal = (byte)MIN_PWM_VALUE;
-                        else if (tmpVal > MAX_PWM_VALUE) tmpVal = (byte)MAX_PWM_VALUE;
+                        if (tmpVal < MIN_PWM_VALUE) tmpVal = MIN_PWM_VALUE;
+                        else if (tmpVal > MAX_PWM_VALUE) tmpVal = MAX_PWM_VALUE;
 
                         memStream.WriteByte((byte)tmpVal);
 

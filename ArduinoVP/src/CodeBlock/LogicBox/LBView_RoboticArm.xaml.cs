@@ -49,7 +49,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
 
 			// The -1 "continue" constant has to exist before UpdateVariable runs, because
 			// UpdateVariable adds mConstList to every run-time box.
-			mConst_ContinuePower = gDataObj.CreateConstVariable_Int(R.getStr("Robotic_Continue"), (int)(-1));
+			mConst_ContinuePower = gDataObj.CreateConstVariable_Int(R.getStr("Robotic_Continue"), -1);
 
 			mConstList = new List<VariableObj>();
 			mConstList.Add(mConst_ContinuePower);

@@ -406,9 +406,9 @@ namespace ArduinoVP.CodeBlock.LogicBox {
                             // to the range 0–100.
                             bV = StringUtil.ParseInt32(LED_PWM_LIST[i].Value, MIN_PWM_VALUE);
                             if (bV < MIN_PWM_VALUE)
-                                bV = (byte)MIN_PWM_VALUE;
+                                bV = MIN_PWM_VALUE;
                             else if (bV > MAX_PWM_VALUE) {
-                                bV = (byte)MAX_PWM_VALUE;
+                                bV = MAX_PWM_VALUE;
                             }
                             ms.WriteByte((byte)bV);
                         }

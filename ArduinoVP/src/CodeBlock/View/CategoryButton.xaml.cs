@@ -37,7 +37,7 @@ namespace ArduinoVP.CodeBlock.View{
             InitializeComponent();
             
             var br = new SolidColorBrush();
-            br.Color = Color.FromArgb((byte)255, (byte)48, (byte)48, (byte)48);
+            br.Color = Color.FromArgb(255, 48, 48, 48);
             this.Background = br;
         }
 
