@@ -699,11 +699,11 @@ namespace ArduinoVP {
         /// connector of that type wins. me must not be null.
         /// </summary>
         public ConnectorDataObj GetCommonConnector(LogicBoxData me, ConnectorDataType t) {
-            ConnectorDataObj _do = null;
+            ConnectorDataObj connector = null;
             if (ConnectorDataType.DO == t) {
                 foreach (ConnectorDataObj cdo in me.Inputs) {
                     if (cdo.Type == t) {
-                        _do = cdo;
+                        connector = cdo;
                         break;
                     }
                 }
@@ -711,12 +711,12 @@ namespace ArduinoVP {
             else {
                 foreach (ConnectorDataObj cdo in me.Outputs) {
                     if (cdo.Type == t) {
-                        _do = cdo;
+                        connector = cdo;
                         break;
                     }
                 }
             }
-            return _do;
+            return connector;
         }
         public ConnectorDataObj GetConnector_Next(LogicBoxData me) {
             return GetCommonConnector(me, ConnectorDataType.NEXT);

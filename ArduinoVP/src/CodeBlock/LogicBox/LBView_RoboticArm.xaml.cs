@@ -172,23 +172,23 @@ namespace ArduinoVP.CodeBlock.LogicBox
 				// Joint bit mask: claw = 1, forearm = 2, upper arm = 4, rotating platform = 8. For
 				// example, claw plus upper arm gives 5. The init code, the live-test packet and
 				// the source view all read this same layout.
-				int cntx = 0;
+				int jointMask = 0;
 
 				if(chkClaw.IsChecked == true)
-					cntx += 1;
+					jointMask += 1;
 
 				if(chkForearm.IsChecked == true)
-					cntx += 2;
+					jointMask += 2;
 
 				if(chkUpperArm.IsChecked == true)
-					cntx += 4;
+					jointMask += 4;
 
 				if(chkRotate.IsChecked == true)
-					cntx += 8;
+					jointMask += 8;
 
 				// Validation rebuilds EnableArm from the checkboxes, so every caller of
 				// DoValidation also refreshes the mask.
-				EnableArm = cntx;
+				EnableArm = jointMask;
 
 
 				// Only enabled joints are checked and copied from their boxes, so disabled joints
