@@ -118,14 +118,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
 			}
 			else
 			{
-				stringBuilder.Append(string.Concat(new string[]
-				{
-					"strcmp(",
-					this.VarA.GetCodeVariableOrConst(),
-					",",
-					this.VarB.GetCodeVariableOrConst(),
-					") "
-				}));
+				stringBuilder.Append("strcmp(" + this.VarA.GetCodeVariableOrConst() + "," + this.VarB.GetCodeVariableOrConst() + ") ");
 				switch (this.OP)
 				{
 				case ConditionOP.EQUAL:

@@ -147,7 +147,7 @@ namespace ArduinoVP.CodeBlock.LogicBox
             int brivetorTaskIx,
             List<LogicBoxLinker> linkerList, List<LogicBoxData> boxList)
         {   
-            //převencé dupe
+            //prevent dupe
             if (this.LogicBox != null)
             {
                 // Each box is added and tagged with brivetorTaskIx only once. A box that is reached
@@ -165,12 +165,12 @@ namespace ArduinoVP.CodeBlock.LogicBox
                         {
                             // The multi-process job boxes are collected through their own linkers,
                             // and those linkers are not added to linkerList.
-                            foreach (LogicBoxData vsneLogicBox in lbv.mJobList)
+                            foreach (LogicBoxData jobBox in lbv.mJobList)
                             {
-                                if (vsneLogicBox != null && vsneLogicBox.Linker != null)
+                                if (jobBox != null && jobBox.Linker != null)
                                 {
                                     //啟動 All-Connection 
-                                    vsneLogicBox.Linker.CollectChildLinkerAndBox(brivetorTaskIx, linkerList, boxList);
+                                    jobBox.Linker.CollectChildLinkerAndBox(brivetorTaskIx, linkerList, boxList);
                                 }
                             }
                         }
@@ -205,11 +205,11 @@ namespace ArduinoVP.CodeBlock.LogicBox
             //  +=+=+ DoCasesList +=+=+
             if (DoCasesList != null && DoCasesList.Count > 0)
             {
-                foreach (LogicBoxLinker caset in DoCasesList)
+                foreach (LogicBoxLinker caseLinker in DoCasesList)
                 {
-					if (!linkerList.Contains (caset)) {
-						linkerList.Add (caset);
-						caset.CollectChildLinkerAndBox (brivetorTaskIx, linkerList, boxList);
+					if (!linkerList.Contains (caseLinker)) {
+						linkerList.Add (caseLinker);
+						caseLinker.CollectChildLinkerAndBox (brivetorTaskIx, linkerList, boxList);
 					}
                 }
             }
